@@ -1,0 +1,72 @@
+using Seltera.Pegasus.Models;
+
+namespace Seltera.Pegasus.Helpers;
+
+/// <summary>
+/// Pruning trims only from the front, so timestamps must be added in nondecreasing order for the
+/// window to hold.
+/// </summary>
+public class SlidingWindowFlightData(TimeSpan maxWindowSize)
+{
+    private readonly LinkedList<(TimeSpan, DateTime, FlightData)> values = new();
+
+    public void Clear()
+    {
+        values.Clear();
+    }
+
+    public void Add(TimeSpan timestamp, DateTime realTime, FlightData value)
+    {
+        // Add the new value
+        values.AddLast((timestamp, realTime, value));
+        
+        // Remove old values outside the window
+        RemoveOldValues(timestamp);
+    }
+    
+    /// <summary>
+    /// An entry exactly maxWindowSize old is kept, and only strictly older ones are removed.
+    /// </summary>
+    private void RemoveOldValues(TimeSpan currentTime)
+    {
+        // Remove values that are older than the maximum window size
+        while (values.Count > 0 && currentTime - values.First!.Value.Item1 > maxWindowSize)
+        {
+            values.RemoveFirst();
+        }
+    }
+
+    public (TimeSpan, DateTime, FlightData)? GetValueFrom(TimeSpan timeAgo)
+    {
+        // Returns the oldest entry within timeAgo, or null when the buffer is empty or does not
+        // reach back that far.
+        return GetValuesInWindow(timeAgo)?[0];
+    }
+
+    public List<(TimeSpan, DateTime, FlightData)>? GetValuesInWindow(TimeSpan windowSize, bool allowSmallerWindow = false)
+    {
+        if (values.Count == 0)
+        {
+            return null;
+        }
+        
+        var latestTime = values.Last!.Value.Item1;
+
+        // Define the cutoff time for the desired window size
+        var cutoffTime = latestTime - windowSize;
+
+        // Filter values that fall within the requested window size
+        var filtered = values.Where(v => v.Item1 >= cutoffTime).ToList();
+
+        var oldestValue = values.First;
+
+        if (oldestValue == null)
+        {
+            return null;
+        }
+        
+        // Null unless the oldest stored entry reaches back to the cutoff. With allowSmallerWindow
+        // set, whatever lies inside is returned instead.
+        return oldestValue.Value.Item1 > cutoffTime && allowSmallerWindow == false ? null : filtered;
+    }
+}

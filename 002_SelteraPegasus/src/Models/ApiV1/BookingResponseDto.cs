@@ -1,0 +1,9 @@
+namespace Seltera.Pegasus.Models.ApiV1;
+
+/// <summary>
+/// Booking stays null when the response carries no booking.
+/// </summary>
+public class BookingResponseDto : ResponseDto
+{
+    public BookingDto Booking { get; set; }
+}

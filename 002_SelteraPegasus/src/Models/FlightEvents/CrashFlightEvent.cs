@@ -1,0 +1,8 @@
+namespace Seltera.Pegasus.Models.FlightEvents;
+
+/// <summary>
+/// Marker event; the type alone records the crash, so it carries no fields.
+/// </summary>
+public class CrashFlightEvent : FlightEvent
+{
+}
