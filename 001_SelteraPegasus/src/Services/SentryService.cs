@@ -66,7 +66,7 @@ public class SentryService : ISentryService
         });
     }
 
-    public void ReportAircraftData(List<(string Tag, string Value)> tags)
+    public void ReportAircraftData(List<(string Name, string Value)> tags)
     {
         // No aircraft data is sent while a debugger is attached, which keeps development sessions
         // out of the reports.
@@ -82,7 +82,7 @@ public class SentryService : ISentryService
                 // Tags with null or empty values are skipped and never sent.
                 if (!string.IsNullOrEmpty(tag.Value))
                 {
-                    scope.SetTag(tag.Tag, tag.Value);
+                    scope.SetTag(tag.Name, tag.Value);
                 }
             }
         }, SentryLevel.Info);
@@ -94,23 +94,23 @@ public class SentryService : ISentryService
         return flightSimulator switch
         {
             FlightSimulator.Unknown => "Unknown",
-            FlightSimulator.Msfs2004 => "Microsoft Flight Simulator 2004",
-            FlightSimulator.Msfsx => "Microsoft Flight Simulator X RTM",
-            FlightSimulator.MsfsxSp1 => "Microsoft Flight Simulator X SP1",
-            FlightSimulator.MsfsxSp2 => "Microsoft Flight Simulator X SP2",
-            FlightSimulator.MsfsxAccelerationPack => "Microsoft Flight Simulator X Acceleration Pack",
-            FlightSimulator.MsfsxSteamEdition => "Microsoft Flight Simulator X Steam Edition",
-            FlightSimulator.Msfs2020 => "Microsoft Flight Simulator 2020",
-            FlightSimulator.Msfs2024 => "Microsoft Flight Simulator 2024",
+            FlightSimulator.MicrosoftFlightSimulator2004 => "Microsoft Flight Simulator 2004",
+            FlightSimulator.MicrosoftFlightSimulatorXRtm => "Microsoft Flight Simulator X RTM",
+            FlightSimulator.MicrosoftFlightSimulatorXSp1 => "Microsoft Flight Simulator X SP1",
+            FlightSimulator.MicrosoftFlightSimulatorXSp2 => "Microsoft Flight Simulator X SP2",
+            FlightSimulator.MicrosoftFlightSimulatorXAccelerationPack => "Microsoft Flight Simulator X Acceleration Pack",
+            FlightSimulator.MicrosoftFlightSimulatorXSteamEdition => "Microsoft Flight Simulator X Steam Edition",
+            FlightSimulator.MicrosoftFlightSimulator2020 => "Microsoft Flight Simulator 2020",
+            FlightSimulator.MicrosoftFlightSimulator2024 => "Microsoft Flight Simulator 2024",
             FlightSimulator.Prepar3Dv1 => "Prepar3D v1",
             FlightSimulator.Prepar3Dv2 => "Prepar3D v2",
             FlightSimulator.Prepar3Dv3 => "Prepar3D v3",
             FlightSimulator.Prepar3Dv4 => "Prepar3D v4",
             FlightSimulator.Prepar3Dv5 => "Prepar3D v5",
             FlightSimulator.Prepar3Dv6 => "Prepar3D v6",
-            FlightSimulator.Xplane10 => "X-Plane 10",
-            FlightSimulator.Xplane11 => "X-Plane 11",
-            FlightSimulator.Xplane12 => "X-Plane 12",
+            FlightSimulator.XPlane10 => "X-Plane 10",
+            FlightSimulator.XPlane11 => "X-Plane 11",
+            FlightSimulator.XPlane12 => "X-Plane 12",
             _ => throw new ArgumentOutOfRangeException(nameof(flightSimulator), flightSimulator, "Unknown simulator")
         };
     }

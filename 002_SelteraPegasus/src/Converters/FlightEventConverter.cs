@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 using Microsoft.Extensions.Logging;
-using Seltera.Pegasus.Abstractions.Converters;
 using Seltera.Pegasus.Models.ApiV1;
 using Seltera.Pegasus.Models.FlightEvents;
 

@@ -8,7 +8,7 @@ namespace Seltera.Pegasus.Helpers;
 /// </summary>
 public class SlidingWindowFlightData(TimeSpan maxWindowSize)
 {
-    private readonly LinkedList<(TimeSpan, DateTime, FlightData)> values = new();
+    private readonly LinkedList<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> values = new();
 
     public void Clear()
     {
@@ -36,14 +36,14 @@ public class SlidingWindowFlightData(TimeSpan maxWindowSize)
         }
     }
 
-    public (TimeSpan, DateTime, FlightData)? GetValueFrom(TimeSpan timeAgo)
+    public (TimeSpan runningTime, DateTime timestamp, FlightData flightData)? GetValueFrom(TimeSpan timeAgo)
     {
         // Returns the oldest entry within timeAgo, or null when the buffer is empty or does not
         // reach back that far.
         return GetValuesInWindow(timeAgo)?[0];
     }
 
-    public List<(TimeSpan, DateTime, FlightData)>? GetValuesInWindow(TimeSpan windowSize, bool allowSmallerWindow = false)
+    public List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)>? GetValuesInWindow(TimeSpan windowSize, bool allowSmallerWindow = false)
     {
         if (values.Count == 0)
         {

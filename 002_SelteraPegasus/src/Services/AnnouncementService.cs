@@ -120,7 +120,7 @@ public class AnnouncementService : IAnnouncementService
     /// </summary>
     private async Task DoWork()
     {
-        if (settingsService.AnnouncementMode == AnnouncementMode.Disable)
+        if (settingsService.AnnouncementMode == AnnouncementMode.Disabled)
         {
             return;
         }

@@ -953,9 +953,9 @@ public class FlightDataProcessingService : IFlightDataProcessingService
             flightState.IsAirborneAfterTouchdown = false;
 
             // create bounce event
-            BounceFlightEvent flightEvent = CreateBounceFlightEvent(flightState, flightData.VerticalSpeed, flightData.VerticalAcceleration, flightData.IsGearDown, flightData.Pitch, flightData.Roll, flightData.IndicatedAirspeed);
+            BounceFlightEvent bounceEvent = CreateBounceFlightEvent(flightState, flightData.VerticalSpeed, flightData.VerticalAcceleration, flightData.IsGearDown, flightData.Pitch, flightData.Roll, flightData.IndicatedAirspeed);
             // Held for 1 s so the acceleration lookup has samples from after the second contact.
-            flightState.AddEvent(ScheduledEventType.BounceGLoad, flightEvent, TimeSpan.FromSeconds(1));
+            flightState.AddEvent(ScheduledEventType.BounceGLoad, bounceEvent, TimeSpan.FromSeconds(1));
 
             return;
         }

@@ -8,7 +8,7 @@ namespace Seltera.Pegasus.Services;
 /// </summary>
 public interface ISentryService
 {
-    void ConfigureScope(User user, Pilot pilot);
+    void ConfigureScope(User? user, Pilot? pilot);
     void ConfigureScope(string email);
     void ReportAircraftData(List<(string Name, string Value)> tags);
     string GetSimulatorName(FlightSimulator flightSimulator);

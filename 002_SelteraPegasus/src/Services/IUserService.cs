@@ -7,7 +7,7 @@ namespace Seltera.Pegasus.Services;
 /// </summary>
 public interface IUserService
 {
-    (string, string)? GetCredentials();
+    (string email, string password)? GetCredentials();
     void StoreCredentials(string email, string password);
     void ClearCredentials();
     bool IsLoggedIn { get; }

@@ -12,6 +12,7 @@ using SoundFlow.Enums;
 using SoundFlow.Interfaces;
 using SoundFlow.Providers;
 using SoundFlow.Structs;
+using PlaybackState = SoundFlow.Enums.PlaybackState;
 
 using System.Collections.Concurrent;
 
