@@ -1,3 +1,4 @@
+using System.Reflection;
 using Seltera.Pegasus.Models;
 
 namespace Seltera.Pegasus.Tests;
@@ -15,4 +16,28 @@ internal static class TestData
         DepartureTime = new DateTime(2026, 3, 5, 10, 0, 0), ArrivalTime = new DateTime(2026, 3, 5, 11, 0, 0),
         AircraftName = "Boeing 737-800", AircraftRegistration = "D-ATST", Altitude = 240,
     };
+}
+
+/// <summary>Any service interface: records the calls, answers what is set in Answers, else a
+/// default (a completed Task for Task).</summary>
+public class Fake : DispatchProxy
+{
+    public readonly List<string> Calls = [];
+    public readonly Dictionary<string, object?> Answers = [];
+
+    public static T Of<T>(out Fake fake) where T : class
+    {
+        var proxy = Create<T, Fake>();
+        fake = (Fake)(object)proxy;
+        return proxy;
+    }
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    {
+        Calls.Add(method!.Name);
+        var type = method.ReturnType;
+        return Answers.TryGetValue(method.Name, out var answer) ? answer
+            : type == typeof(Task) ? Task.CompletedTask
+            : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+    }
 }

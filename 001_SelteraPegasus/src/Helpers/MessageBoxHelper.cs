@@ -22,7 +22,7 @@ public static class MessageBoxHelper
             }
 
             var messageBoxStandardParams = MessageBoxManager.GetMessageBoxStandard(title, text,
-                ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info, WindowStartupLocation.CenterScreen);
+                ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info, windowStartupLocation: WindowStartupLocation.CenterScreen);
             // Shown as a popup owned by the main window, and the call waits until the box is
             // closed.
             await messageBoxStandardParams.ShowAsPopupAsync(desktop.MainWindow);
@@ -39,7 +39,7 @@ public static class MessageBoxHelper
             }
 
             var messageBoxStandardParams = MessageBoxManager.GetMessageBoxStandard(title, text,
-                ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning, WindowStartupLocation.CenterScreen);
+                ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning, windowStartupLocation: WindowStartupLocation.CenterScreen);
             // Same as the info box, but with the warning icon.
             await messageBoxStandardParams.ShowAsPopupAsync(desktop.MainWindow);
         }

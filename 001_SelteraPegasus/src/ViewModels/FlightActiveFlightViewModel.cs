@@ -214,7 +214,7 @@ public partial class FlightActiveFlightViewModel : ViewModelBase
 
         var box = MessageBoxManager.GetMessageBoxStandard("Cancel flight", 
             "Are you sure you want to cancel your flight? ", 
-            ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.None, WindowStartupLocation.CenterScreen);
+            ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.None, windowStartupLocation: WindowStartupLocation.CenterScreen);
         var result = await box.ShowAsPopupAsync(lifetime.MainWindow);
 
         // The flight is cancelled only on an explicit Yes; closing or answering No leaves it
@@ -242,16 +242,16 @@ public partial class FlightActiveFlightViewModel : ViewModelBase
 
     private bool CanCancel()
     {
-        return applicationService.ApplicationState == ApplicationState.FlightActive;
+        return applicationService.ApplicationState == ApplicationState.FlightStarted;
     }
 
     private bool CanCompleteFlight()
     {
         // Completion is offered only while a flight is active and once the engines are shut down
         // or the flight is completed.
-        return applicationService.ApplicationState == ApplicationState.FlightActive &&
+        return applicationService.ApplicationState == ApplicationState.FlightStarted &&
                simulatorDataService.FlightState.FlightPhase is 
-                Models.Enums.FlightPhase.EnginesShutdown or Models.Enums.FlightPhase.FlightCompleted;
+                Models.Enums.FlightPhase.Shutdown or Models.Enums.FlightPhase.Completed;
     }
 
     private bool CanResumeFlight()
@@ -286,21 +286,21 @@ public partial class FlightActiveFlightViewModel : ViewModelBase
     {
         return flightPhase switch
         {
-            Models.Enums.FlightPhase.PreFlightPreparation => "Pre-Flight Preparation",
+            Models.Enums.FlightPhase.NotStarted => "Pre-Flight Preparation",
             Models.Enums.FlightPhase.CockpitPreparation => "Cockpit Preparation",
-            Models.Enums.FlightPhase.PushbackFromGate => "Pushback from Gate",
-            Models.Enums.FlightPhase.TaxiingToRunway => "Taxiing to Runway",
-            Models.Enums.FlightPhase.TakeoffRoll => "Takeoff Roll",
-            Models.Enums.FlightPhase.Climbing => "Climbing",
-            Models.Enums.FlightPhase.Cruising => "Cruising",
-            Models.Enums.FlightPhase.Descending => "Descending",
+            Models.Enums.FlightPhase.Pushback => "Pushback from Gate",
+            Models.Enums.FlightPhase.TaxiOut => "Taxiing to Runway",
+            Models.Enums.FlightPhase.Takeoff => "Takeoff Roll",
+            Models.Enums.FlightPhase.Climb => "Climbing",
+            Models.Enums.FlightPhase.Cruise => "Cruising",
+            Models.Enums.FlightPhase.Descent => "Descending",
             Models.Enums.FlightPhase.Approach => "Approach",
             Models.Enums.FlightPhase.FinalApproach => "Final Approach",
             Models.Enums.FlightPhase.Landing => "Landing",
-            Models.Enums.FlightPhase.TaxiingToGate => "Taxiing to Gate",
-            Models.Enums.FlightPhase.EnginesShutdown => "Engines Shutdown",
-            Models.Enums.FlightPhase.FlightCompleted => "Engines Shutdown",
-            Models.Enums.FlightPhase.ExecutingGoAround => "Executing Go-Around",
+            Models.Enums.FlightPhase.TaxiIn => "Taxiing to Gate",
+            Models.Enums.FlightPhase.Shutdown => "Engines Shutdown",
+            Models.Enums.FlightPhase.Completed => "Engines Shutdown",
+            Models.Enums.FlightPhase.GoAround => "Executing Go-Around",
             Models.Enums.FlightPhase.Crashed => "Crashed",
             _ => throw new ArgumentOutOfRangeException(nameof(flightPhase), flightPhase, "Unknown flight phase"),
         };

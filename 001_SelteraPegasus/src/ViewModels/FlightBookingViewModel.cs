@@ -134,7 +134,7 @@ public partial class FlightBookingViewModel : ViewModelBase
         // Once a flight is running or a PIREP is being written, the booking must not be re-fetched
         // or replaced. The refresh is skipped entirely, including the deleted-booking handling
         // below.
-        if (_applicationService.ApplicationState is ApplicationState.FlightStarted or ApplicationState.PirepWriting)
+        if (_applicationService.ApplicationState is ApplicationState.FlightStarted or ApplicationState.FlightEnded)
         {
             return;
         }
@@ -289,7 +289,7 @@ public partial class FlightBookingViewModel : ViewModelBase
                 return;
             }
 
-            if (_simulatorConnectionService.ConnectionType == SimulatorConnectionType.XpUipc)
+            if (_simulatorConnectionService.ConnectionType == SimulatorConnectionType.Xpuipc)
             {
                 await MessageBoxHelper.ShowWarningBox("XPUIPC",
                     "The use of XPUIPC for connecting to X-Plane is deprecated. Please switch to the UDP connection for your next flight to prevent issues with your PIREP.");
@@ -362,14 +362,14 @@ public partial class FlightBookingViewModel : ViewModelBase
     private bool CanCancel()
     {
         // Cancelling is allowed only while the booking is valid, not during a flight or PIREP.
-        return _applicationService.ApplicationState == ApplicationState.ValidFlightBooking;
+        return _applicationService.ApplicationState == ApplicationState.ReadyToStart;
     }
 
     private bool CanStartFlight()
     {
         // Starting also needs a live simulator connection. Connection status events re-evaluate
         // this check.
-        return _applicationService.ApplicationState == ApplicationState.ValidFlightBooking &&
+        return _applicationService.ApplicationState == ApplicationState.ReadyToStart &&
                _simulatorConnectionService.IsConnected;
     }
 }

@@ -143,11 +143,11 @@ public partial class FlightPilotViewModel : ViewModelBase
     
     private bool CanCancel()
     {
-        return applicationService.ApplicationState == ApplicationState.Running;
+        return applicationService.ApplicationState == ApplicationState.PilotSelected;
     }
 
     private bool CanAcceptPilot()
     {
-        return applicationService.ApplicationState == ApplicationState.Running;
+        return applicationService.ApplicationState == ApplicationState.PilotSelected;
     }
 }

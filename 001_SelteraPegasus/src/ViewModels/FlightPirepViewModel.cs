@@ -216,15 +216,15 @@ public partial class FlightPirepViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Both commands are enabled only while the application is Completing.
+    /// Both commands are enabled only while the application is FlightEnded.
     /// </summary>
     private bool CanCancel()
     {
-        return applicationService.ApplicationState == ApplicationState.Completing;
+        return applicationService.ApplicationState == ApplicationState.FlightEnded;
     }
     
     private bool CanSubmitPirep()
     {
-        return applicationService.ApplicationState == ApplicationState.Completing;
+        return applicationService.ApplicationState == ApplicationState.FlightEnded;
     }
 }

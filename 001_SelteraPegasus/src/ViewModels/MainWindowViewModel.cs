@@ -96,9 +96,9 @@ public partial class MainWindowViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// True only while Connected or InFlight, the same states in which Exit cancels the flight.
+    /// True only while FlightStarted or FlightEnded, the same states in which Exit cancels the flight.
     /// </summary>
-    public bool CloseToTray => applicationService.ApplicationState is ApplicationState.Connected or ApplicationState.InFlight;
+    public bool CloseToTray => applicationService.ApplicationState is ApplicationState.FlightStarted or ApplicationState.FlightEnded;
 
     public bool MinimizeMessageSeen
     {
@@ -218,8 +218,8 @@ public partial class MainWindowViewModel : ViewModelBase
     public void Exit()
     {
         // Cancel flight if connected or in flight
-        if (applicationService.ApplicationState is ApplicationState.Connected or
-            ApplicationState.InFlight)
+        if (applicationService.ApplicationState is ApplicationState.FlightStarted or
+            ApplicationState.FlightEnded)
         {
             applicationService.CancelFlight();
         }

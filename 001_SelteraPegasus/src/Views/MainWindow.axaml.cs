@@ -37,8 +37,8 @@ namespace Seltera.Pegasus.Views
                                             .GetMessageBoxStandard("Pegasus is still tracking a flight",
                                                                    "To ensure uninterrupted tracking, Pegasus will remain running in the background and minimize to the task tray instead of closing.\n\nIf you wish to fully exit the application, please right-click the Pegasus icon in the task tray and select \"Exit\" from the context menu.",
                                                                    ButtonEnum.Ok,
-                                                                   Icon.Warning,
-                                                                   WindowStartupLocation.CenterOwner);
+                                                                   MsBox.Avalonia.Enums.Icon.Warning,
+                                                                   windowStartupLocation: WindowStartupLocation.CenterOwner);
                         await messageBox.ShowWindowDialogAsync(this);
 
                         // Set only after the dialog is dismissed, so the warning is shown once and
@@ -83,8 +83,8 @@ namespace Seltera.Pegasus.Views
                                         .GetMessageBoxStandard("New version available",
                                                                "There is a new Pegasus version available. Pegasus will now download the update and restart.",
                                                                ButtonEnum.Ok,
-                                                               Icon.Info,
-                                                               WindowStartupLocation.CenterOwner);
+                                                               MsBox.Avalonia.Enums.Icon.Info,
+                                                               windowStartupLocation: WindowStartupLocation.CenterOwner);
                     await messageBox.ShowWindowDialogAsync(this);
 
                     // Services are not started on this path.

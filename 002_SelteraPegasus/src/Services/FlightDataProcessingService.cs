@@ -845,7 +845,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
                 return true;
         }
 
-        if (flightState.FlightPhase is FlightPhase.Approach or FlightPhase.FinalApproach)
+        if (flightState.FlightPhase == FlightPhase.Approach)
         {
             // VS < -50 fpm for some time, less than 500 ft elevation change, landing imminent
             if (flightData is { AltitudeAboveGround: < 500, VerticalSpeed: < -50 })

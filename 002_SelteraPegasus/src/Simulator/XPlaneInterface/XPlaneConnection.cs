@@ -8,9 +8,8 @@ using Seltera.Pegasus.Simulator.Exceptions;
 namespace Seltera.Pegasus.Simulator.XPlaneInterface;
 
 /// <summary>
-/// One UDP session with X-Plane. Outgoing traffic is sent on a connected socket. Incoming traffic
-/// arrives on a second client bound to the same local endpoint, so replies return to the port the
-/// requests came from.
+/// One UDP session with X-Plane. Traffic is sent and received on a connected socket, so replies
+/// return to the port the requests came from.
 /// </summary>
 internal class XPlaneConnection : IDisposable
 {
@@ -18,7 +17,6 @@ internal class XPlaneConnection : IDisposable
     private bool disposedValue;
     private readonly CancellationTokenSource receiveCancellationTokenSource;
     private readonly UdpClient udpSender;
-    private readonly UdpClient udpReceiver;
     /// <summary>
     /// Sender indices start at 1 and grow with each registration. A string DataRef takes one index
     /// per character.
@@ -38,28 +36,19 @@ internal class XPlaneConnection : IDisposable
         this.logger = logger;
         receiveCancellationTokenSource = new CancellationTokenSource();
         udpSender = new UdpClient();
-        // Shared address use lets the receiver bind to the endpoint that the sender already holds.
-        udpSender.ExclusiveAddressUse = false;
-        udpReceiver = new UdpClient();
-        udpReceiver.ExclusiveAddressUse = false;
         dataRefIndex = 1;
         subscribedDataRefs = new Dictionary<int, IXPlaneDataRef>();
     }
 
     /// <summary>
     /// Connecting UDP only fixes the remote endpoint, so the method probes with a no-op command. If
-    /// nothing listens on that port, the receive may fail with ConnectionReset, and that is turned
-    /// into SimulatorNotConnectedException.
+    /// nothing listens on that port, the receive may fail with ConnectionReset (Windows) or
+    /// ConnectionRefused (Linux), and that is turned into SimulatorNotConnectedException.
     /// </summary>
     public async Task ConnectAsync(string ip, int port)
     {
         ThrowIfDisposed();
         udpSender.Connect(IPAddress.Parse(ip), port);
-        if (udpSender.Client.LocalEndPoint is not IPEndPoint endPoint)
-        {
-            throw new Exception("No local end point");
-        }
-        udpReceiver.Client.Bind(endPoint);
 
         try
         {
@@ -67,13 +56,13 @@ internal class XPlaneConnection : IDisposable
             using var cancellationTokenSource = new CancellationTokenSource();
             // A 50 ms timeout ending in cancellation is the normal outcome of the probe.
             cancellationTokenSource.CancelAfter(50);
-            await udpReceiver.ReceiveAsync(cancellationTokenSource.Token);
+            await udpSender.ReceiveAsync(cancellationTokenSource.Token);
         }
         catch (OperationCanceledException)
         {
             // expecting timeout; ignore the exception
         }
-        catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+        catch (SocketException ex) when (ex.SocketErrorCode is SocketError.ConnectionReset or SocketError.ConnectionRefused)
         {
             throw new SimulatorNotConnectedException("No listening UDP connection", ex);
         }
@@ -87,7 +76,7 @@ internal class XPlaneConnection : IDisposable
             {
                 try
                 {
-                    var receivedResults = await udpReceiver.ReceiveAsync(cancellationToken);
+                    var receivedResults = await udpSender.ReceiveAsync(cancellationToken);
                     ParseMessage(receivedResults);
                 }
                 catch (OperationCanceledException)
@@ -99,7 +88,7 @@ internal class XPlaneConnection : IDisposable
                     logger.LogWarning(ex, "X-Plane UDP client was disposed when trying to access it");
                     break;
                 }
-                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+                catch (SocketException ex) when (ex.SocketErrorCode is SocketError.ConnectionReset or SocketError.ConnectionRefused)
                 {
                     logger.LogWarning(ex, "X-Plane UDP connection reset");
                 }
@@ -401,7 +390,6 @@ internal class XPlaneConnection : IDisposable
             {
                 receiveCancellationTokenSource.Cancel();
                 receiveCancellationTokenSource.Dispose();
-                udpReceiver.Dispose();
                 udpSender.Dispose();
             }
             disposedValue = true;

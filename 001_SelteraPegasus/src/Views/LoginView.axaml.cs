@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Seltera.Pegasus.Views;
+
+public partial class LoginView : UserControl
+{
+    public LoginView()
+    {
+        InitializeComponent();
+    }
+}

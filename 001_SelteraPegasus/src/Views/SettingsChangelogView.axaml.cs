@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Seltera.Pegasus.Views;
+
+public partial class SettingsChangelogView : UserControl
+{
+    public SettingsChangelogView()
+    {
+        InitializeComponent();
+    }
+}
