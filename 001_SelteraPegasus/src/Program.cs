@@ -46,7 +46,9 @@ public static class Program
         using var sentry = SentrySdk.Init(options => options.Dsn = new SettingsService().SentryDsn);
 
         AppDomain.CurrentDomain.UnhandledException += (_, e) => HandleUnhandledException("app domain", (Exception)e.ExceptionObject);
-        TaskScheduler.UnobservedTaskException += (_, e) => HandleUnhandledException("task", e.Exception);
+        // A task nobody awaited, such as the Discord library's pipe read after its client is
+        // disposed, does not end the program: it is logged, not shown as a crash.
+        TaskScheduler.UnobservedTaskException += (_, e) => Log.Error(e.Exception, "Unobserved task exception");
 
         try
         {

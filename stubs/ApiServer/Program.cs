@@ -107,6 +107,7 @@ app.MapPost("api/v1/pirep", (JsonObject body, HttpRequest http) =>
 });
 app.MapGet("api/v1/position-reports", () => { lock (ended) return Results.Json(reports.ToArray(), json); });
 app.MapGet("api/v1/pireps", () => { lock (ended) return Results.Json(pireps.ToArray(), json); });
+app.MapSentryIntake(store);
 
 if (app.Configuration["urls"] == null) app.Urls.Add("http://127.0.0.1:5080");
 app.Run();

@@ -23,6 +23,9 @@ public sealed class ApiStandIn : IDisposable
 
     public string ApiUrl { get; }
 
+    /// <summary>The folder it stores into.</summary>
+    public string Store => store;
+
     /// <summary>Settings that point the program at the stand-in.</summary>
     public ISettingsService Settings()
     {

@@ -1,5 +1,12 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using System.Security.Cryptography;
 using Microsoft.Extensions.Logging.Abstractions;
+using Seltera.Pegasus.Models;
 using Serilog.Events;
+using Velopack;
+using Velopack.Locators;
 using Seltera.Pegasus.Models.Enums;
 using Seltera.Pegasus.Services;
 using Seltera.Pegasus.ViewModels;
@@ -76,15 +83,85 @@ public sealed class SettingsPagesTests : IDisposable
         Assert.Equal(LogLevel.Warning, SettingsService.LogLevel);
         Assert.Equal(LogEventLevel.Warning, Program.LevelSwitch.MinimumLevel);
     }
+
+    [Fact]
+    public void SoundPageSavesTheDeviceAndThePackOfTheAirlineAndAppliesThem()
+    {
+        var settings = new SettingsService { CustomSoundPackPath = folder };
+        Directory.CreateDirectory(Path.Combine(folder, "7 - Test Air", "Calm"));
+        var sound = Fake.Of<ISoundService>(out var soundFake);
+        soundFake.Answers["GetDevices"] = new List<PlaybackDevice> { new() { Id = 3, Name = "Speakers", IsDefault = false } };
+        var application = Fake.Of<IApplicationService>(out var applicationFake);
+        applicationFake.Answers["get_Pilot"] = TestData.Pilot();
+        var page = new SettingsSoundViewModel(NullLogger<SettingsSoundViewModel>.Instance, settings, sound, new SoundPackService(), application);
+        page.Load();
+
+        Assert.Equal(["Calm"], page.SoundPacks);
+        page.SelectedSoundDevice = page.SoundDevices[1];
+        page.SelectedSoundPack = "Calm";
+        page.Volume = 40;
+        page.SaveCommand.Execute(null);
+
+        Assert.Contains("SetDevice", soundFake.Calls);
+        Assert.Contains("set_Volume", soundFake.Calls);
+        settings.LoadSettings();
+        Assert.Equal(("Speakers", 40, "Calm"), (settings.PlaybackDevice, settings.Volume, settings.GetSoundPack(TestData.Airline())));
+    }
+
+    /// <summary>Needs no sound card: miniaudio's null device plays in real time.</summary>
+    [Fact]
+    public async Task TestSoundPlaysToItsEndOnTheChosenDevice()
+    {
+        using var sound = new SoundService(NullLogger<SoundService>.Instance);
+        sound.Init(null, 100);
+        sound.SetDevice(sound.GetDevices().Last());
+        var ended = new TaskCompletionSource();
+        var started = false;
+        sound.StateChanged += (_, e) =>
+        {
+            if (e.IsPlaying) started = true;
+            else if (started) ended.TrySetResult();
+        };
+
+        await sound.PlaySoundFromFile(Path.Combine(AppContext.BaseDirectory, "files", "boarding.ogg"));
+
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task ThemeAndWindowPositionAreKeptForTheNextStart()
+    {
+        MainWindowViewModel Start(ISettingsService settings) => new(NullLogger<MainWindowViewModel>.Instance, null!, settings,
+            null!, null!, new WindowLocationService(), null!, null!, null!, null!, Fake.Of<ISimulatorDataService>(out _));
+        using var session = HeadlessUnitTestSession.StartNew(typeof(StartTests));
+        await session.Dispatch(() =>
+        {
+            var settings = new SettingsService();
+            var theme = new ThemeService(NullLogger<ThemeService>.Instance, settings);
+            var chosen = theme.GetTheme() == Theme.Dark ? Theme.Light : Theme.Dark;
+            theme.SwitchTheme();
+            Assert.Equal(chosen, theme.GetTheme());
+            var window = new Window { Position = new PixelPoint(120, 80) };
+            var main = Start(settings);
+            main.SaveWindowPosition(window);
+            main.SaveSettings();
+
+            var next = new SettingsService();
+            Assert.Equal(chosen, next.GetTheme());
+            var restored = new Window();
+            Start(next).LoadWindowPosition(restored);
+            Assert.Equal(new PixelPoint(120, 80), restored.Position);
+        }, CancellationToken.None);
+    }
 }
 
 public class UpdateViewModelTests
 {
-    [Fact]
-    public async Task FailedUpdateStartsTheServicesAndGoesOnToTheLogin()
+    /// <summary>Opens the update screen as the start does, with UpdateUrl at the feed.</summary>
+    private static async Task<(UpdateViewModel Update, bool ServicesStarted, bool LoginShown)> OpenUpdate(string feed)
     {
         var settings = Fake.Of<ISettingsService>(out var settingsFake);
-        settingsFake.Answers["get_UpdateUrl"] = Directory.CreateTempSubdirectory().FullName;
+        settingsFake.Answers["get_UpdateUrl"] = feed;
         var time = Fake.Of<ITimeService>(out var timeFake);
         List<ViewModelBase> pages = [];
         var navigation = new NavigationService(NullLogger<NavigationService>.Instance, type => pages.Single(p => p.GetType() == type));
@@ -92,12 +169,36 @@ public class UpdateViewModelTests
             navigation, Fake.Of<IWindowLocationService>(out _), time, Fake.Of<ISoundService>(out _), Fake.Of<IAnnouncementService>(out _),
             Fake.Of<ISoundPackService>(out _), Fake.Of<ISimulatorDataService>(out _));
         var login = new LoginViewModel(NullLogger<LoginViewModel>.Instance, null!, Fake.Of<IUserService>(out _), navigation);
-        pages.AddRange([mainWindow, login, new UpdateViewModel(NullLogger<UpdateViewModel>.Instance, settings, mainWindow)]);
-
-        // This test run is no installed release, so the update manager refuses to update.
+        var update = new UpdateViewModel(NullLogger<UpdateViewModel>.Instance, settings, mainWindow);
+        pages.AddRange([mainWindow, login, update]);
         await navigation.OpenUpdate();
+        return (update, timeFake.Calls.Contains("StartTimer"), mainWindow.MainView == login);
+    }
 
-        Assert.Contains("StartTimer", timeFake.Calls);
-        Assert.Same(login, mainWindow.MainView);
+    [Fact]
+    public async Task FailedUpdateStartsTheServicesAndGoesOnToTheLogin()
+    {
+        // The folder holds no release, so the update fails.
+        var (_, servicesStarted, loginShown) = await OpenUpdate(Directory.CreateTempSubdirectory().FullName);
+
+        Assert.True(servicesStarted && loginShown);
+    }
+
+    [Fact]
+    public async Task UpdateShowsTheDownloadOfTheNewRelease()
+    {
+        // An installed 1.0.0 and a feed with 2.0.0.
+        var feed = Directory.CreateTempSubdirectory().FullName;
+        var package = new byte[300_000];
+        File.WriteAllBytes(Path.Combine(feed, "Pegasus-2.0.0-linux-full.nupkg"), package);
+        File.WriteAllText(Path.Combine(feed, "releases.linux.json"), $$"""{"Assets":[{"PackageId":"Pegasus","Version":"2.0.0","Type":"Full","FileName":"Pegasus-2.0.0-linux-full.nupkg","SHA1":"{{Convert.ToHexString(SHA1.HashData(package))}}","SHA256":"{{Convert.ToHexString(SHA256.HashData(package))}}","Size":{{package.Length}}}]}""");
+        VelopackApp.Build().SetLocator(new TestVelopackLocator("Pegasus", "1.0.0", Directory.CreateTempSubdirectory().FullName, null)).Run();
+
+        using var session = HeadlessUnitTestSession.StartNew(typeof(StartTests));
+        var (update, servicesStarted, loginShown) = await session.Dispatch(() => OpenUpdate(feed), CancellationToken.None);
+
+        Assert.Equal(("2.0.0", 100), (update.NewVersion, update.Progress));
+        // Without Velopack's updater here, applying fails and the current version goes on.
+        Assert.True(servicesStarted && loginShown);
     }
 }

@@ -1,9 +1,14 @@
+using System.Net.Http.Json;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Microsoft.Extensions.Logging.Abstractions;
+using Seltera.Pegasus.Converters;
 using Seltera.Pegasus.Models;
+using Seltera.Pegasus.Models.ApiV1;
 using Seltera.Pegasus.Models.Enums;
 using Seltera.Pegasus.Models.FlightEvents;
 using Seltera.Pegasus.Services;
+using Seltera.Pegasus.ViewModels;
 
 namespace Seltera.Pegasus.Tests;
 
@@ -35,15 +40,26 @@ public class SimulatorTests
     [Fact]
     public void ScriptedFlightPassesEveryPhaseWithOneFinalApproachEvent()
     {
+        var phases = new List<FlightPhase>();
+        var state = FlyScriptedFlight(TestData.Booking(), phases);
+
+        Assert.Equal([FlightPhase.CockpitPreparation, FlightPhase.Pushback, FlightPhase.TaxiOut, FlightPhase.Takeoff,
+            FlightPhase.Climb, FlightPhase.Cruise, FlightPhase.Descent, FlightPhase.Approach, FlightPhase.FinalApproach,
+            FlightPhase.Landing, FlightPhase.TaxiIn, FlightPhase.Shutdown, FlightPhase.Completed], phases);
+        Assert.Single(state.Events.OfType<FinalApproachFlightEvent>());
+    }
+
+    /// <summary>A short flight at 5000 ft through FlightDataProcessingService, ending parked for 10 s
+    /// with the engines off; the phases it passes are added to phases.</summary>
+    internal static FlightState FlyScriptedFlight(Booking booking, List<FlightPhase> phases)
+    {
         var clock = new Clock();
         var state = new FlightState(clock);
-        var booking = TestData.Booking();
         booking.Altitude = 5000;
         var processing = new FlightDataProcessingService(NullLogger<FlightDataProcessingService>.Instance,
-            new TimeService(NullLogger<TimeService>.Instance), Fake.Of<IVersionService>(_ => null),
+            new TimeService(NullLogger<TimeService>.Instance, Fake.Of<ISettingsService>(_ => null)), Fake.Of<IVersionService>(_ => null),
             new AddonInfoService(NullLogger<AddonInfoService>.Instance),
             Fake.Of<ILocationService>(_ => Task.FromResult<NearestAirportStand?>(null)));
-        var phases = new List<FlightPhase>();
         double alt = 0, gs = 0, vs = 0;
         bool ground = true, engines = false, gear = true;
         var flaps = 0;
@@ -85,12 +101,8 @@ public class SimulatorTests
         (ground, alt, vs, flaps) = (true, 0, 0, 0);
         Fly(15, () => gs = Math.Max(gs - 5, 15));
         (gs, engines) = (0, false);
-        Fly(1);
-
-        Assert.Equal([FlightPhase.CockpitPreparation, FlightPhase.Pushback, FlightPhase.TaxiOut, FlightPhase.Takeoff,
-            FlightPhase.Climb, FlightPhase.Cruise, FlightPhase.Descent, FlightPhase.Approach, FlightPhase.FinalApproach,
-            FlightPhase.Landing, FlightPhase.TaxiIn, FlightPhase.Shutdown, FlightPhase.Completed], phases);
-        Assert.Single(state.Events.OfType<FinalApproachFlightEvent>());
+        Fly(10);
+        return state;
     }
 
     [Fact]
@@ -109,5 +121,41 @@ public class SimulatorTests
 
         Assert.True(service.CanStartFlight(fromArrival));
         Assert.False(service.CanStartFlight(TestData.Booking()));
+    }
+}
+
+public class PirepTests(ApiStandIn api) : IClassFixture<ApiStandIn>
+{
+    [Fact]
+    public async Task PirepOfTheFlownLogIsStoredAtTheApi()
+    {
+        var booking = TestData.Booking();
+        booking.Id = 101;
+        var state = SimulatorTests.FlyScriptedFlight(booking, []);
+        var client = new SelteraApiV1Client(NullLogger<SelteraApiV1Client>.Instance, api.Settings());
+        await client.Authenticate(new AuthRequestDto { Email = "pilot@example.test", Password = "pegasus123" });
+        var application = Fake.Of<IApplicationService>(out var app);
+        app.Answers["get_Pilot"] = TestData.Pilot();
+        app.Answers["get_Flight"] = booking;
+        var simulator = Fake.Of<ISimulatorDataService>(out var sim);
+        sim.Answers["get_FlightState"] = state;
+        var navigation = Fake.Of<INavigationService>(out var nav);
+        var converter = new FlightEventConverter(NullLogger<FlightEventConverter>.Instance);
+        var pirep = new FlightPirepViewModel(NullLogger<FlightPirepViewModel>.Instance,
+            new FlightViewModel(NullLogger<FlightViewModel>.Instance, navigation, application), application, navigation, simulator, converter,
+            new PirepService(NullLogger<PirepService>.Instance, client, new PilotReportConverter(NullLogger<PilotReportConverter>.Instance, converter)));
+
+        pirep.LoadData();
+        pirep.Comments = "Smooth";
+        await pirep.SubmitCommand.ExecuteAsync(null);
+
+        var onBlock = state.Events.OfType<OnBlockFlightEvent>().Single().FlightTime;
+        Assert.Equal($"0:{onBlock:mm\\:ss}", pirep.Time);
+        var stored = (await new HttpClient().GetFromJsonAsync<JsonArray>(api.ApiUrl + "pireps"))!.Single()!;
+        Assert.Equal(101, (int)stored["booking_id"]!);
+        Assert.Equal("Smooth", (string?)stored["comment"]);
+        Assert.Equal(pirep.EventList.Select(e => e.Text), stored["log"]!.AsArray().Select(l => (string?)l!["message"]));
+        Assert.Contains("EndFlight", sim.Calls);
+        Assert.Contains("OpenBookingSelection", nav.Calls);
     }
 }

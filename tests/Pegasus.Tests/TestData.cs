@@ -8,22 +8,29 @@ internal static class TestData
 {
     public static Airline Airline() => new() { Id = 7, Name = "Test Air", Prefix = "TST", LogoUrlLight = "", LogoUrlDark = "" };
 
+    public static Pilot Pilot() => new()
+    {
+        Id = 1, Username = "TST1", PirepCount = 0, TotalTime = TimeSpan.Zero, TotalPoints = 0, MemberSince = default,
+        Rank = new Rank { Name = "FO" }, Airline = Airline(), Booking = Booking(), Alerts = [],
+    };
+
     public static Booking Booking() => new()
     {
         Id = 42, Callsign = "TST42", FlightNumber = "42",
         Departure = new Airport { Id = 1, Ident = "EDDF", Name = "Frankfurt", Latitude = 50.0333, Longitude = 8.5706 },
         Arrival = new Airport { Id = 2, Ident = "EDDM", Name = "Munich", Latitude = 48.3538, Longitude = 11.7861 },
         DepartureTime = new DateTime(2026, 3, 5, 10, 0, 0), ArrivalTime = new DateTime(2026, 3, 5, 11, 0, 0),
-        AircraftName = "Boeing 737-800", AircraftRegistration = "D-ATST", Altitude = 240,
+        AircraftName = "Boeing 737-800", AircraftRegistration = "D-ATST", Altitude = 24000,
     };
 }
 
-/// <summary>Any service interface: records the calls, answers what is set in Answers, else a
-/// default (a completed Task for Task).</summary>
+/// <summary>Any service interface: records the calls, answers what is set in Answers, else passes
+/// the call to Target when set, else a default (a completed Task for Task).</summary>
 public class Fake : DispatchProxy
 {
     public readonly List<string> Calls = [];
     public readonly Dictionary<string, object?> Answers = [];
+    public object? Target;
 
     public static T Of<T>(out Fake fake) where T : class
     {
@@ -37,6 +44,7 @@ public class Fake : DispatchProxy
         Calls.Add(method!.Name);
         var type = method.ReturnType;
         return Answers.TryGetValue(method.Name, out var answer) ? answer
+            : Target != null ? method.Invoke(Target, args)
             : type == typeof(Task) ? Task.CompletedTask
             : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
     }

@@ -65,7 +65,11 @@ public partial class HeaderViewModel : ViewModelBase
         applicationService.PilotChanged += (_, _) => _ = LoadLogo(themeService.GetTheme());
         themeService.ThemeChanged += (_, e) => _ = LoadLogo(e.Theme);
         applicationService.ApplicationStateChanged += (_, e) => Dispatcher.UIThread.Post(() =>
-            CanRefresh = e.State is >= ApplicationState.LoggedIn and < ApplicationState.FlightStarted);
+        {
+            CanRefresh = e.State is >= ApplicationState.LoggedIn and < ApplicationState.FlightStarted;
+            // Logout leaves settings for the sign-in page.
+            IsSettingsOpen = navigationService.IsSettingsOpen();
+        });
     }
 
     public void EditTheme()
@@ -101,7 +105,8 @@ public partial class HeaderViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Navigation elsewhere does not update IsSettingsOpen, so it is read back after each toggle.
+    /// Navigation elsewhere does not update IsSettingsOpen, so it is read back after each toggle
+    /// and each change of the application state.
     /// </summary>
     public void OpenSettings()
     {

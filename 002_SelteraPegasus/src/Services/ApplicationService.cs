@@ -118,6 +118,8 @@ public class ApplicationService : IApplicationService
 
         this.sentryService.ConfigureScope(null, null);
 
+        this.ApiConnectionChanged?.Invoke(this, new ApiConnectionEventArgs(ApiConnectionStatus.NotConnected));
+        this.SetPilot(null);
         this.SetUser(null);
         this.ChangeApplicationState();
     }

@@ -1281,7 +1281,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
             flightState.StartProcessingTime();
         }
 
-        bool inFlight = flightState.FlightPhase is not (FlightPhase.NotStarted or FlightPhase.CockpitPreparation or FlightPhase.Shutdown or FlightPhase.Crashed);
+        bool inFlight = flightState.FlightPhase is not (FlightPhase.NotStarted or FlightPhase.CockpitPreparation or FlightPhase.Shutdown or FlightPhase.Completed or FlightPhase.Crashed);
 
         if (!flightState.IsFlightTimeRunning && inFlight)
         {

@@ -15,6 +15,7 @@ public interface ISettingsService
     string ApiUrl { get; }
     string ApplicationKey { get; }
     string UpdateUrl { get; }
+    string NtpHost { get; }
 
     // local
     bool MinimizeMessageSeen { get; set; }

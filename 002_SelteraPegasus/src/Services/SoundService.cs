@@ -419,6 +419,7 @@ namespace Seltera.Pegasus.Services
                 else
                 {
                     playbackDevice = audioEngine.InitializePlaybackDevice(soundflowDevice, audioFormat);
+                    playbackDevice.Start();
                 }
             }
             catch (Exception exception)
@@ -455,6 +456,7 @@ namespace Seltera.Pegasus.Services
                 else
                 {
                     playbackDevice = audioEngine.InitializePlaybackDevice(device, audioFormat);
+                    playbackDevice.Start();
                 }
             }
             catch (Exception exception)

@@ -4,7 +4,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Seltera.Pegasus.Services
 {
-    public class TimeService(ILogger<TimeService> logger) : ITimeService
+    public class TimeService(ILogger<TimeService> logger, ISettingsService settingsService) : ITimeService
     {
         private readonly ILogger logger = logger;
 
@@ -35,7 +35,7 @@ namespace Seltera.Pegasus.Services
         {
             try
             {
-                var ntpPacket = NtpClient.Query("0.pool.ntp.org");
+                var ntpPacket = NtpClient.Query(settingsService.NtpHost);
                 // A positive offset moves the reported time forward. For example, an offset of
                 // 00:00:02 turns 12:00:00 into 12:00:02.
                 localClockOffset = ntpPacket.LocalClockOffset;
