@@ -1,6 +1,9 @@
 using System.Reflection;
 using Seltera.Pegasus.Models;
 
+// Headless Avalonia sessions and the process-wide XDG folders can't be shared by tests running at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Seltera.Pegasus.Tests;
 
 /// <summary>Models shared by the tests.</summary>
