@@ -106,7 +106,7 @@ public class SimulatorTests
     }
 
     [Fact]
-    public async Task FlightStartIsRefusedAwayFromTheDeparture()
+    public async Task FlightStartIsRefusedAwayFromTheDepartureOrWithAnEngineRunning()
     {
         var parkedAtArrival = new FlightData { Connection = "UDP", Latitude = 48.3538, Longitude = 11.7861, IsOnGround = true, EngineRunning = [false, false] };
         var service = new SimulatorDataService(NullLogger<SimulatorDataService>.Instance,
@@ -121,6 +121,9 @@ public class SimulatorTests
 
         Assert.True(service.CanStartFlight(fromArrival));
         Assert.False(service.CanStartFlight(TestData.Booking()));
+        parkedAtArrival.EngineRunning = [true, false];
+        await Task.Delay(200);
+        Assert.False(service.CanStartFlight(fromArrival));
     }
 }
 

@@ -16,7 +16,7 @@ public class StartTests
     public static AppBuilder BuildAvaloniaApp() => Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
     [Fact]
-    public async Task Every_page_opened_by_navigation_shows_its_view()
+    public async Task Every_service_resolves_and_every_page_opened_by_navigation_shows_its_view()
     {
         var saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
@@ -29,6 +29,8 @@ public class StartTests
                 services.AddApplicationLogging();
                 services.AddCommonServices();
                 using var provider = services.BuildServiceProvider();
+                foreach (var service in services.Where(s => !s.ServiceType.IsGenericTypeDefinition))
+                    provider.GetRequiredService(service.ServiceType);
                 var main = provider.GetRequiredService<MainWindowViewModel>();
                 var navigation = provider.GetRequiredService<INavigationService>();
                 var window = new Window();
@@ -44,6 +46,13 @@ public class StartTests
                     window.UpdateLayout();
                     Assert.DoesNotContain(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text?.StartsWith("Not Found") == true);
                 }
+
+                // Settings closes back to the page it was opened from.
+                navigation.OpenLogin();
+                navigation.OpenCloseSettings();
+                Assert.IsType<SettingsViewModel>(main.MainView);
+                navigation.OpenCloseSettings();
+                Assert.IsType<LoginViewModel>(main.MainView);
             }, CancellationToken.None);
         }
         finally
