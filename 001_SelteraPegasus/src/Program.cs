@@ -46,9 +46,6 @@ public static class Program
         using var sentry = SentrySdk.Init(options => options.Dsn = new SettingsService().SentryDsn);
 
         AppDomain.CurrentDomain.UnhandledException += (_, e) => HandleUnhandledException("app domain", (Exception)e.ExceptionObject);
-        // A task nobody awaited, such as the Discord library's pipe read after its client is
-        // disposed, does not end the program: it is logged, not shown as a crash.
-        TaskScheduler.UnobservedTaskException += (_, e) => Log.Error(e.Exception, "Unobserved task exception");
 
         try
         {

@@ -14,7 +14,7 @@ namespace Seltera.Pegasus.Tests;
 public class CrashReportAndTimeTests(ApiStandIn api) : IClassFixture<ApiStandIn>
 {
     [Fact]
-    public void Crash_feedback_and_aircraft_data_reach_the_sentry_intake()
+    public void CrashFeedbackAndAircraftDataReachTheSentryIntake()
     {
         string eventId;
         using (SentrySdk.Init(o => o.Dsn = api.ApiUrl.Replace("http://", "http://pegasus@").Replace("/api/v1/", "/1")))
@@ -35,7 +35,7 @@ public class CrashReportAndTimeTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     }
 
     [Fact]
-    public void Ntp_offset_is_applied_to_the_time()
+    public void NtpOffsetIsAppliedToTheTime()
     {
         using var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         _ = Task.Run(async () =>
@@ -54,7 +54,7 @@ public class CrashReportAndTimeTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     }
 
     [Fact]
-    public void Without_an_ntp_server_the_failure_is_logged_and_the_local_clock_kept()
+    public void WithoutAnNtpServerTheFailureIsLoggedAndTheLocalClockKept()
     {
         int port;
         using (var closed = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)closed.Client.LocalEndPoint!).Port;

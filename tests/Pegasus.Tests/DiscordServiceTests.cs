@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Seltera.Pegasus.Services;
 
@@ -7,20 +6,6 @@ namespace Seltera.Pegasus.Tests;
 
 public class DiscordServiceTests
 {
-    /// <summary>Answers the Discord switches (on, details as set) and defaults for every other member.</summary>
-    public class Services : DispatchProxy
-    {
-        public bool Details;
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
-        {
-            "get_IsDiscordRpcEnabled" => true,
-            "get_IsDiscordDetailsEnabled" => Details,
-            _ => method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null,
-        };
-    }
-
-    private static T Proxy<T>() => DispatchProxy.Create<T, Services>();
-
     [Fact]
     public void PresenceReachesDiscordWithDetailsOnlyWhenSwitchedOnAndIsCleared()
     {
@@ -34,14 +19,15 @@ public class DiscordServiceTests
         try
         {
             WaitFor($"Listening on {folder}/discord-ipc-0");
-            var settings = Proxy<ISettingsService>();
+            var settings = Fake.Of<ISettingsService>(out var switches);
+            switches.Answers["get_IsDiscordRpcEnabled"] = true;
             using var discord = new DiscordService(NullLogger<DiscordService>.Instance);
-            var application = new ApplicationService(NullLogger<ApplicationService>.Instance, Proxy<ISentryService>(), Proxy<IUserService>(),
-                Proxy<IBookingService>(), Proxy<ISimulatorDataService>(), discord, settings);
+            var application = new ApplicationService(NullLogger<ApplicationService>.Instance, Fake.Of<ISentryService>(out _), Fake.Of<IUserService>(out _),
+                Fake.Of<IBookingService>(out _), Fake.Of<ISimulatorDataService>(out _), discord, settings);
 
             application.UpdateDiscordConnection();
             WaitFor("SET_ACTIVITY details=\"\" state=\"\"");
-            ((Services)(object)settings).Details = true;
+            switches.Answers["get_IsDiscordDetailsEnabled"] = true;
             application.UpdateDiscordConnection();
             WaitFor("SET_ACTIVITY details=\"Idle\" state=\"No flight selected\"");
             discord.ClearPresence();

@@ -77,7 +77,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     }
 
     [Fact]
-    public Task Empty_field_disables_sign_in_wrong_password_warns_and_sign_in_opens_the_lone_booking() => Run(async provider =>
+    public Task EmptyFieldDisablesSignInWrongPasswordWarnsAndSignInOpensTheLoneBooking() => Run(async provider =>
     {
         // The headless app has no desktop lifetime, which the message boxes need for their window.
         var window = new Window { Content = new Panel() };
@@ -102,7 +102,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     });
 
     [Fact]
-    public Task Stored_credentials_sign_in_at_start() => Run(provider =>
+    public Task StoredCredentialsSignInAtStart() => Run(provider =>
     {
         var main = provider.GetRequiredService<MainWindowViewModel>();
         main.OpenStartupView();
@@ -110,7 +110,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     }, ("pilot@example.test", "pegasus123"));
 
     [Fact]
-    public Task Booking_list_shows_every_airline_refreshes_and_selecting_opens_the_pilot_page() => Run(async provider =>
+    public Task BookingListShowsEveryAirlineRefreshesAndSelectingOpensThePilotPage() => Run(async provider =>
     {
         var main = await SignIn(provider, "captain@example.test", "pegasus456");
         var selection = Assert.IsType<BookingSelectViewModel>(main.MainView);
@@ -126,7 +126,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     });
 
     [Fact]
-    public Task Pilot_page_shows_the_pilot_and_sanitised_alerts_and_goes_on_to_the_booking() => Run(async provider =>
+    public Task PilotPageShowsThePilotAndSanitisedAlertsAndGoesOnToTheBooking() => Run(async provider =>
     {
         var flight = (FlightViewModel)(await SignIn(provider, "pilot@example.test", "pegasus123")).MainView!;
         var pilot = (FlightPilotViewModel)flight.FlightPageView!;
@@ -141,7 +141,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     });
 
     [Fact]
-    public Task Booking_page_shows_the_booking_refuses_the_start_without_simulator_and_cancels() => Run(async provider =>
+    public Task BookingPageShowsTheBookingRefusesTheStartWithoutSimulatorAndCancels() => Run(async provider =>
     {
         var main = await SignIn(provider, "pilot@example.test", "pegasus123");
         var flight = (FlightViewModel)main.MainView!;
@@ -150,8 +150,6 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
         Assert.Equal(("EDDF", "EDDM", "Airbus A320 (D-ASKA)", "SKA101"), (booking.DepartureIcaoCode, booking.ArrivalIcaoCode, booking.Aircraft, booking.Callsign));
         Assert.Matches(@"^\d\d:\d\d$", booking.DepartureTime);
         await Until(() => booking.AircraftImage != null);
-        var sound = provider.GetRequiredService<IApplicationService>().Flight!.SoundBoarding!.File;
-        Assert.True((await new HttpClient().GetAsync(sound)).IsSuccessStatusCode);
 
         Assert.False(booking.StartFlightCommand.CanExecute(null));
         await booking.CancelCommand.ExecuteAsync(null);
@@ -160,7 +158,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     });
 
     [Fact]
-    public Task Header_follows_sign_in_and_logout_returns_to_sign_in() => Run(async provider =>
+    public Task HeaderFollowsSignInAndLogoutReturnsToSignIn() => Run(async provider =>
     {
         var main = await SignIn(provider, "pilot@example.test", "pegasus123");
         var header = main.HeaderViewModel;

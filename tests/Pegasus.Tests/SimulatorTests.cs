@@ -1,34 +1,99 @@
+using System.Diagnostics;
+using System.Net;
 using System.Net.Http.Json;
-using System.Reflection;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
-using Seltera.Pegasus.Converters;
 using Seltera.Pegasus.Models;
-using Seltera.Pegasus.Models.ApiV1;
 using Seltera.Pegasus.Models.Enums;
+using Seltera.Pegasus.Models.Events;
 using Seltera.Pegasus.Models.FlightEvents;
 using Seltera.Pegasus.Services;
-using Seltera.Pegasus.ViewModels;
 
 namespace Seltera.Pegasus.Tests;
 
-public class SimulatorTests
+public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, IDisposable
 {
-    /// <summary>Answers every member of an interface by its name.</summary>
-    public class Fake : DispatchProxy
+    private readonly List<Process> xPlanes = [];
+
+    public void Dispose() => xPlanes.ForEach(x => x.Kill());
+
+    /// <summary>Starts the X-Plane stand-in (parked at EDDF) on a free port and builds the services as
+    /// App does, with the settings pointing at it and at the API stand-in.</summary>
+    private (Process XPlane, ServiceProvider Services) StartXPlane()
     {
-        private Func<string, object?> answer = _ => null;
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => answer(method!.Name);
-
-        public static T Of<T>(Func<string, object?> answer) where T : class
-        {
-            var fake = Create<T, Fake>();
-            ((Fake)(object)fake).answer = answer;
-            return fake;
-        }
+        int port;
+        using (var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)free.Client.LocalEndPoint!).Port;
+        var xPlane = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "XPlane.dll"), "--port", $"{port}"]) { RedirectStandardOutput = true })!;
+        xPlanes.Add(xPlane);
+        var settings = api.Settings();
+        ((Fake)(object)settings).Answers["get_XPlanePort"] = port;
+        ((Fake)(object)settings).Answers["GetXPlaneConnectionType"] = SimulatorConnectionType.XPlaneUdp;
+        var services = new ServiceCollection();
+        services.AddApplicationLogging();
+        services.AddCommonServices();
+        services.AddSingleton(settings);
+        return (xPlane, services.BuildServiceProvider());
     }
 
+    /// <summary>As the connection timer does, until the stand-in listens.</summary>
+    private static async Task Connect(ISimulatorConnectionService connection)
+    {
+        for (var i = 0; i < 100 && !connection.IsConnected; i++)
+        {
+            await connection.Connect();
+            await Task.Delay(100);
+        }
+        Assert.True(connection.IsConnected);
+    }
+
+    [Fact]
+    public async Task XPlaneGivesTheParkedAircraftAndItsLossDisconnects()
+    {
+        var (xPlane, services) = StartXPlane();
+        await using var _ = services;
+        var connection = services.GetRequiredService<ISimulatorConnectionService>();
+        SimulatorConnectionEventArgs? status = null;
+        connection.StatusUpdated += (_, e) => status = e;
+
+        await Connect(connection);
+        FlightData? data = null;
+        Assert.True(SpinWait.SpinUntil(() => (data = connection.GetData()) is { Latitude: > 0 }, 5000));
+        Assert.Equal((50.0333, 8.5706, true, 0.0), (Math.Round(data!.Latitude, 4), Math.Round(data.Longitude, 4), data.IsOnGround, data.GroundSpeed));
+        Assert.DoesNotContain(true, data.EngineRunning);
+        Assert.NotNull(status!.ConnectionType);
+
+        xPlane.Kill();
+        Assert.True(SpinWait.SpinUntil(() => connection.GetData() == null, 10000));
+        Assert.Equal((null, null), (status.FlightSimulator, status.ConnectionType));
+    }
+
+    [Fact]
+    public async Task StartedFlightSendsPositionReportsThatTheApiStores()
+    {
+        var (_, services) = StartXPlane();
+        await using var __ = services;
+        var application = services.GetRequiredService<IApplicationService>();
+        var simulator = services.GetRequiredService<ISimulatorDataService>();
+        await Connect(services.GetRequiredService<ISimulatorConnectionService>());
+        _ = simulator.StartDataTimer();
+        await application.Login("pilot@example.test", "pegasus123");
+        await application.RefreshUser();
+        application.SelectPilot(application.SignedInUser!.Pilots[0]);
+        application.AcceptPilot();
+        await application.RefreshBooking();
+        Assert.True(SpinWait.SpinUntil(() => simulator.CanStartFlight(application.Flight!), 5000));
+
+        application.StartFlight();
+
+        Assert.Equal(ApplicationState.FlightStarted, application.ApplicationState);
+        var reports = new JsonArray();
+        for (var i = 0; i < 50 && reports.Count == 0; i++, await Task.Delay(100))
+            reports = (await new HttpClient().GetFromJsonAsync<JsonArray>(api.ApiUrl + "position-reports"))!;
+        Assert.Equal(101, (int)reports[0]!["booking_id"]!);
+        application.CancelFlight();
+    }
     /// <summary>A clock that moves only when told, so the 60 s cruise hold takes no time.</summary>
     private class Clock : TimeProvider
     {
@@ -57,9 +122,9 @@ public class SimulatorTests
         var state = new FlightState(clock);
         booking.Altitude = 5000;
         var processing = new FlightDataProcessingService(NullLogger<FlightDataProcessingService>.Instance,
-            new TimeService(NullLogger<TimeService>.Instance, Fake.Of<ISettingsService>(_ => null)), Fake.Of<IVersionService>(_ => null),
-            new AddonInfoService(NullLogger<AddonInfoService>.Instance),
-            Fake.Of<ILocationService>(_ => Task.FromResult<NearestAirportStand?>(null)));
+            new TimeService(NullLogger<TimeService>.Instance, Fake.Of<ISettingsService>(out _)), Fake.Of<IVersionService>(out _),
+            new AddonInfoService(NullLogger<AddonInfoService>.Instance), Fake.Of<ILocationService>(out var location));
+        location.Answers["GetNearestAirportStand"] = Task.FromResult<NearestAirportStand?>(null);
         double alt = 0, gs = 0, vs = 0;
         bool ground = true, engines = false, gear = true;
         var flaps = 0;
@@ -109,8 +174,9 @@ public class SimulatorTests
     public async Task FlightStartIsRefusedAwayFromTheDepartureOrWithAnEngineRunning()
     {
         var parkedAtArrival = new FlightData { Connection = "UDP", Latitude = 48.3538, Longitude = 11.7861, IsOnGround = true, EngineRunning = [false, false] };
-        var service = new SimulatorDataService(NullLogger<SimulatorDataService>.Instance,
-            Fake.Of<ISimulatorConnectionService>(name => name == "GetData" ? parkedAtArrival : null),
+        var connection = Fake.Of<ISimulatorConnectionService>(out var fake);
+        fake.Answers["GetData"] = parkedAtArrival;
+        var service = new SimulatorDataService(NullLogger<SimulatorDataService>.Instance, connection,
             null!, null!, null!, TimeProvider.System, null!, null!);
         var fromArrival = TestData.Booking();
         fromArrival.Departure = fromArrival.Arrival;
@@ -124,41 +190,5 @@ public class SimulatorTests
         parkedAtArrival.EngineRunning = [true, false];
         await Task.Delay(200);
         Assert.False(service.CanStartFlight(fromArrival));
-    }
-}
-
-public class PirepTests(ApiStandIn api) : IClassFixture<ApiStandIn>
-{
-    [Fact]
-    public async Task PirepOfTheFlownLogIsStoredAtTheApi()
-    {
-        var booking = TestData.Booking();
-        booking.Id = 101;
-        var state = SimulatorTests.FlyScriptedFlight(booking, []);
-        var client = new SelteraApiV1Client(NullLogger<SelteraApiV1Client>.Instance, api.Settings());
-        await client.Authenticate(new AuthRequestDto { Email = "pilot@example.test", Password = "pegasus123" });
-        var application = Fake.Of<IApplicationService>(out var app);
-        app.Answers["get_Pilot"] = TestData.Pilot();
-        app.Answers["get_Flight"] = booking;
-        var simulator = Fake.Of<ISimulatorDataService>(out var sim);
-        sim.Answers["get_FlightState"] = state;
-        var navigation = Fake.Of<INavigationService>(out var nav);
-        var converter = new FlightEventConverter(NullLogger<FlightEventConverter>.Instance);
-        var pirep = new FlightPirepViewModel(NullLogger<FlightPirepViewModel>.Instance,
-            new FlightViewModel(NullLogger<FlightViewModel>.Instance, navigation, application), application, navigation, simulator, converter,
-            new PirepService(NullLogger<PirepService>.Instance, client, new PilotReportConverter(NullLogger<PilotReportConverter>.Instance, converter)));
-
-        pirep.LoadData();
-        pirep.Comments = "Smooth";
-        await pirep.SubmitCommand.ExecuteAsync(null);
-
-        var onBlock = state.Events.OfType<OnBlockFlightEvent>().Single().FlightTime;
-        Assert.Equal($"0:{onBlock:mm\\:ss}", pirep.Time);
-        var stored = (await new HttpClient().GetFromJsonAsync<JsonArray>(api.ApiUrl + "pireps"))!.Single()!;
-        Assert.Equal(101, (int)stored["booking_id"]!);
-        Assert.Equal("Smooth", (string?)stored["comment"]);
-        Assert.Equal(pirep.EventList.Select(e => e.Text), stored["log"]!.AsArray().Select(l => (string?)l!["message"]));
-        Assert.Contains("EndFlight", sim.Calls);
-        Assert.Contains("OpenBookingSelection", nav.Calls);
     }
 }

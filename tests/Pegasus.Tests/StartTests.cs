@@ -16,7 +16,7 @@ public class StartTests
     public static AppBuilder BuildAvaloniaApp() => Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
     [Fact]
-    public async Task Every_service_resolves_and_every_page_opened_by_navigation_shows_its_view()
+    public async Task EveryServiceResolvesAndEveryPageOpenedByNavigationShowsItsView()
     {
         var saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);

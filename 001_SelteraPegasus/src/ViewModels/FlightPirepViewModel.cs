@@ -166,6 +166,7 @@ public partial class FlightPirepViewModel : ViewModelBase
         if (result == ButtonResult.Yes)
         {
             applicationService.CancelFlight();
+            Comments = null;
             await navigationService.OpenBookingSelection(false);
         }
     }
@@ -210,6 +211,7 @@ public partial class FlightPirepViewModel : ViewModelBase
         // leave this screen.
         simulatorDataService.EndFlight();
         applicationService.EndFlight();
+        Comments = null;
         flightViewModel.IsLoading = false;
         
         await navigationService.OpenBookingSelection(false);

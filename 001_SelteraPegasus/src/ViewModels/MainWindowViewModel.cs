@@ -217,7 +217,7 @@ public partial class MainWindowViewModel : ViewModelBase
     /// </summary>
     public void Exit()
     {
-        // Cancel flight if connected or in flight
+        // Cancel flight if started or ended without a PIREP
         if (applicationService.ApplicationState is ApplicationState.FlightStarted or
             ApplicationState.FlightEnded)
         {

@@ -1,4 +1,3 @@
-using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.Logging;
 using Seltera.Pegasus.Helpers;
@@ -15,12 +14,6 @@ public partial class UpdateViewModel : ViewModelBase
 
     [ObservableProperty]
     private string newVersion;
-
-    /// <summary>
-    /// Download progress in percent.
-    /// </summary>
-    [ObservableProperty]
-    private int progress;
 
     public UpdateViewModel()
     {
@@ -51,8 +44,7 @@ public partial class UpdateViewModel : ViewModelBase
             var update = await updateManager.CheckForUpdatesAsync() ?? throw new InvalidOperationException("The new version is no longer available");
             NewVersion = update.TargetFullRelease.Version.ToString();
 
-            // The progress is reported from a worker thread.
-            await updateManager.DownloadUpdatesAsync(update, percent => Dispatcher.UIThread.Post(() => Progress = percent));
+            await updateManager.DownloadUpdatesAsync(update);
             updateManager.ApplyUpdatesAndRestart(update);
         }
         catch (Exception e)

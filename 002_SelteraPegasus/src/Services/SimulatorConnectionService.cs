@@ -16,8 +16,8 @@ namespace Seltera.Pegasus.Services;
 public class SimulatorConnectionService : ISimulatorConnectionService
 {
     /// <summary>
-    /// Used while the settings hold no address; the simulator settings page shows them as
-    /// watermarks.
+    /// Used while the settings hold no address; the simulator settings page's watermarks are
+    /// written in its view, not read from here.
     /// </summary>
     public const string DefaultXPlaneIp = "127.0.0.1";
     public const int DefaultXPlanePort = 49000;
