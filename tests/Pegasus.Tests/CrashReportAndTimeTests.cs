@@ -56,9 +56,7 @@ public class CrashReportAndTimeTests(ApiStandIn api) : IClassFixture<ApiStandIn>
     [Fact]
     public void WithoutAnNtpServerTheFailureIsLoggedAndTheLocalClockKept()
     {
-        int port;
-        using (var closed = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)closed.Client.LocalEndPoint!).Port;
-        var time = new TimeService(Fake.Of<ILogger<TimeService>>(out var log), Ntp(port));
+        var time = new TimeService(Fake.Of<ILogger<TimeService>>(out var log), Ntp(TestData.FreeUdpPort()));
         time.StartTimer();
         Assert.True(SpinWait.SpinUntil(() => log.Calls.Contains("Log"), 7000));
         Assert.True((time.GetDateTimeNowUtc() - DateTime.UtcNow).Duration() < TimeSpan.FromSeconds(1));

@@ -27,9 +27,7 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
         {
             await session.Dispatch(async () =>
             {
-                var services = new ServiceCollection();
-                services.AddApplicationLogging();
-                services.AddCommonServices();
+                var services = TestData.AppServices();
                 services.AddSingleton<ISettingsService>(_ =>
                 {
                     var settings = Fake.Of<ISettingsService>(out var fake);

@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -23,16 +21,14 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
     /// App does, with the settings pointing at it and at the API stand-in.</summary>
     private (Process XPlane, ServiceProvider Services) StartXPlane()
     {
-        int port;
-        using (var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)free.Client.LocalEndPoint!).Port;
+        var port = TestData.FreeUdpPort();
         var xPlane = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "XPlane.dll"), "--port", $"{port}"]) { RedirectStandardOutput = true })!;
         xPlanes.Add(xPlane);
         var settings = api.Settings();
-        ((Fake)(object)settings).Answers["get_XPlanePort"] = port;
-        ((Fake)(object)settings).Answers["GetXPlaneConnectionType"] = SimulatorConnectionType.XPlaneUdp;
-        var services = new ServiceCollection();
-        services.AddApplicationLogging();
-        services.AddCommonServices();
+        var fake = (Fake)(object)settings;
+        fake.Answers["get_XPlanePort"] = port;
+        fake.Answers["GetXPlaneConnectionType"] = SimulatorConnectionType.XPlaneUdp;
+        var services = TestData.AppServices();
         services.AddSingleton(settings);
         return (xPlane, services.BuildServiceProvider());
     }

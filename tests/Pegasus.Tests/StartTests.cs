@@ -25,9 +25,7 @@ public class StartTests
         {
             await session.Dispatch(() =>
             {
-                var services = new ServiceCollection();
-                services.AddApplicationLogging();
-                services.AddCommonServices();
+                var services = TestData.AppServices();
                 using var provider = services.BuildServiceProvider();
                 foreach (var service in services.Where(s => !s.ServiceType.IsGenericTypeDefinition))
                     provider.GetRequiredService(service.ServiceType);

@@ -1,4 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
 using Seltera.Pegasus.Models;
 
 // Headless Avalonia sessions and the process-wide XDG folders can't be shared by tests running at once.
@@ -25,6 +28,22 @@ internal static class TestData
         DepartureTime = new DateTime(2026, 3, 5, 10, 0, 0), ArrivalTime = new DateTime(2026, 3, 5, 11, 0, 0),
         AircraftName = "Boeing 737-800", AircraftRegistration = "D-ATST", Altitude = 24000,
     };
+
+    /// <summary>The services as App builds them.</summary>
+    public static ServiceCollection AppServices()
+    {
+        var services = new ServiceCollection();
+        services.AddApplicationLogging();
+        services.AddCommonServices();
+        return services;
+    }
+
+    /// <summary>A UDP port on 127.0.0.1 that nothing listens on.</summary>
+    public static int FreeUdpPort()
+    {
+        using var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        return ((IPEndPoint)free.Client.LocalEndPoint!).Port;
+    }
 }
 
 /// <summary>Any service interface: records the calls, answers what is set in Answers, else passes
