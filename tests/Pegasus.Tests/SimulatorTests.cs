@@ -88,6 +88,15 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
         for (var i = 0; i < 50 && reports.Count == 0; i++, await Task.Delay(100))
             reports = (await new HttpClient().GetFromJsonAsync<JsonArray>(api.ApiUrl + "position-reports"))!;
         Assert.Equal(101, (int)reports[0]!["booking_id"]!);
+
+        // Signed out mid-flight and in again: the booking is ready to start, not a running flight.
+        application.Logout();
+        await application.Login("pilot@example.test", "pegasus123");
+        await application.RefreshUser();
+        application.SelectPilot(application.SignedInUser!.Pilots[0]);
+        application.AcceptPilot();
+        await application.RefreshBooking();
+        Assert.Equal(ApplicationState.ReadyToStart, application.ApplicationState);
         application.CancelFlight();
     }
     /// <summary>A clock that moves only when told, so the 60 s cruise hold takes no time.</summary>
@@ -108,11 +117,22 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
             FlightPhase.Climb, FlightPhase.Cruise, FlightPhase.Descent, FlightPhase.Approach, FlightPhase.FinalApproach,
             FlightPhase.Landing, FlightPhase.TaxiIn, FlightPhase.Shutdown, FlightPhase.Completed], phases);
         Assert.Single(state.Events.OfType<FinalApproachFlightEvent>());
+        Assert.Empty(state.Events.OfType<BounceFlightEvent>());
+    }
+
+    [Fact]
+    public void BounceCountsOnceTheAircraftStaysOnTheGroundNotAtABriefSkim()
+    {
+        var state = FlyScriptedFlight(TestData.Booking(), [], bounce: true);
+
+        Assert.Single(state.Events.OfType<BounceFlightEvent>());
     }
 
     /// <summary>A short flight at 5000 ft through FlightDataProcessingService, ending parked for 10 s
-    /// with the engines off; the phases it passes are added to phases.</summary>
-    internal static FlightState FlyScriptedFlight(Booking booking, List<FlightPhase> phases)
+    /// with the engines off; the phases it passes are added to phases. With bounce it is thrown up for
+    /// a second after touchdown, skims the runway for 0.1 s and is up for another second (sampled ten times
+    /// a second, as the data timer does).</summary>
+    internal static FlightState FlyScriptedFlight(Booking booking, List<FlightPhase> phases, bool bounce = false)
     {
         var clock = new Clock();
         var state = new FlightState(clock);
@@ -124,13 +144,13 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
         double alt = 0, gs = 0, vs = 0;
         bool ground = true, engines = false, gear = true;
         var flaps = 0;
-        // Two samples a second, each after its step.
-        void Fly(int seconds, Action? step = null)
+        // Two samples a second unless told, each after its step.
+        void Fly(double seconds, Action? step = null, int perSecond = 2)
         {
-            for (var i = 0; i < seconds * 2; i++)
+            for (var i = 0; i < seconds * perSecond; i++)
             {
                 step?.Invoke();
-                clock.Ticks += TimeSpan.TicksPerSecond / 2;
+                clock.Ticks += TimeSpan.TicksPerSecond / perSecond;
                 processing.ProcessNewData(state, booking, new FlightData
                 {
                     Connection = "UDP", Latitude = 50.0333, Longitude = 8.5706, Altitude = alt, AltitudeAboveGround = alt,
@@ -160,6 +180,12 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
         (flaps, gear) = (1, true);
         Fly(155, () => alt -= 12.5);
         (ground, alt, vs, flaps) = (true, 0, 0, 0);
+        foreach (var (onGround, seconds) in bounce ? [(true, 0.5), (false, 1), (true, 0.1), (false, 1), (true, 1)] : Array.Empty<(bool, double)>())
+        {
+            ground = onGround;
+            Fly(seconds, null, 10);
+        }
+        ground = true;
         Fly(15, () => gs = Math.Max(gs - 5, 15));
         (gs, engines) = (0, false);
         Fly(10);

@@ -46,11 +46,12 @@ internal static class TestData
     }
 }
 
-/// <summary>Any service interface: records the calls, answers what is set in Answers, else passes
+/// <summary>Any service interface: records the calls and their arguments, answers what is set in Answers, else passes
 /// the call to Target when set, else a default (a completed Task for Task).</summary>
 public class Fake : DispatchProxy
 {
     public readonly List<string> Calls = [];
+    public readonly List<object?[]?> Args = [];
     public readonly Dictionary<string, object?> Answers = [];
     public object? Target;
 
@@ -64,6 +65,7 @@ public class Fake : DispatchProxy
     protected override object? Invoke(MethodInfo? method, object?[]? args)
     {
         Calls.Add(method!.Name);
+        Args.Add(args);
         var type = method.ReturnType;
         return Answers.TryGetValue(method.Name, out var answer) ? answer
             : Target != null ? method.Invoke(Target, args)

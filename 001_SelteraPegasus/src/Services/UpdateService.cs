@@ -118,11 +118,10 @@ public class UpdateService : IUpdateService
             if (update is null)
                 return ChannelSwitchResult.NoPackage;
 
-            // A manual stable switch is opting out of beta. Record the beta head we're
+            // A manual stable switch is opting out of beta. Record the installed beta we're
             // leaving behind so the nudge never re-prompts for that build.
-            if (target == ReleaseChannel.Stable)
+            if (target == ReleaseChannel.Stable && mgr.CurrentVersion is { } v)
             {
-                var v = update.TargetFullRelease.Version;
                 // Stores only major.minor.patch, so any prerelease or build suffix is dropped from
                 // the marker.
                 settingsService.LastBetaNudgeVersion = $"{v.Major}.{v.Minor}.{v.Patch}";

@@ -14,6 +14,8 @@ namespace Seltera.Pegasus.ViewModels;
 public partial class BookingSelectItemViewModel : ViewModelBase
 {
     private readonly ILogger? logger;
+    private readonly IThemeService themeService;
+    private Theme loadingTheme;
     
     public Pilot Pilot { get; }
     
@@ -29,6 +31,7 @@ public partial class BookingSelectItemViewModel : ViewModelBase
     public BookingSelectItemViewModel(Pilot pilot, IThemeService themeService, ILogger? logger)
     {
         this.logger = logger;
+        this.themeService = themeService;
         Pilot = pilot;
         
         callsign = pilot.Booking.Callsign;
@@ -49,22 +52,28 @@ public partial class BookingSelectItemViewModel : ViewModelBase
 
     private void ThemeService_ThemeChanged(object? sender, ThemeEventArgs e)
     {
-        // Each change starts a new load; whichever load finishes last sets Image.
+        // Each change starts a new load; only the load for the latest theme sets Image.
         _ = LoadImage(e.Theme);
     }
+
+    /// <summary>Stops following theme changes once the item leaves the booking list.</summary>
+    public void Detach() => themeService.ThemeChanged -= ThemeService_ThemeChanged;
     
     public async Task LoadImage(Theme theme)
     {
+        loadingTheme = theme;
         // Every theme except Dark uses the light logo.
         if (theme == Theme.Dark)
         {
             // new Uri throws on a relative or malformed string; that exception ends up in the
             // discarded task.
-            Image = await ImageHelper.LoadFromWeb(new Uri(Pilot.Airline.LogoUrlDark), logger);
+            var logo = await ImageHelper.LoadFromWeb(new Uri(Pilot.Airline.LogoUrlDark), logger);
+            if (loadingTheme == theme) Image = logo;
         }
         else
         {
-            Image = await ImageHelper.LoadFromWeb(new Uri(Pilot.Airline.LogoUrlLight), logger);
+            var logo = await ImageHelper.LoadFromWeb(new Uri(Pilot.Airline.LogoUrlLight), logger);
+            if (loadingTheme == theme) Image = logo;
         }
     }
 }

@@ -68,6 +68,7 @@ public partial class BookingSelectViewModel : ViewModelBase
     {
         HasNoBookings = false;
         
+        foreach (var item in BookingList) item.Detach();
         BookingList.Clear();
         
         foreach (var pilot in pilots)
@@ -101,6 +102,7 @@ public partial class BookingSelectViewModel : ViewModelBase
         IsLoading = true;
         // Reset up front so the empty state is not shown while loading.
         HasNoBookings = false;
+        foreach (var item in BookingList) item.Detach();
         BookingList.Clear();
         
         try

@@ -299,7 +299,7 @@ public partial class FlightActiveFlightViewModel : ViewModelBase
             Models.Enums.FlightPhase.Landing => "Landing",
             Models.Enums.FlightPhase.TaxiIn => "Taxiing to Gate",
             Models.Enums.FlightPhase.Shutdown => "Engines Shutdown",
-            Models.Enums.FlightPhase.Completed => "Engines Shutdown",
+            Models.Enums.FlightPhase.Completed => "Flight Completed",
             Models.Enums.FlightPhase.GoAround => "Executing Go-Around",
             Models.Enums.FlightPhase.Crashed => "Crashed",
             _ => throw new ArgumentOutOfRangeException(nameof(flightPhase), flightPhase, "Unknown flight phase"),

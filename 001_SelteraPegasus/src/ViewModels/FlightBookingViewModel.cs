@@ -237,14 +237,18 @@ public partial class FlightBookingViewModel : ViewModelBase
             Aircraft = string.Empty;
             AircraftImage = null;
             HasAircraftImage = false;
+            AircraftImageAttribution = null;
         }
     }
 
     public async Task LoadImage(string url)
     {
-        AircraftImage = await ImageHelper.LoadFromWeb(new Uri(url), _logger);
-        // HasAircraftImage is set only after the download call returns.
-        HasAircraftImage = true;
+        var image = await ImageHelper.LoadFromWeb(new Uri(url), _logger);
+        // A refresh that moved on to another image, or to none, meanwhile keeps its own.
+        if (url != _applicationService.Flight?.AircraftImage) return;
+        AircraftImage = image;
+        // HasAircraftImage is set only after the download call returns, and only for a loaded image.
+        HasAircraftImage = image != null;
     }
 
     private async Task HandleDeletedBooking()

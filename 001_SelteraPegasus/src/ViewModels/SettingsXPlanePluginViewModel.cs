@@ -221,12 +221,12 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
         RefreshInstalls();
         if (!ShouldOffer()) return;
 
-        // Only the first actionable row is offered per call. It may be one the user dismissed,
-        // since this loop does not check dismissals.
+        // Only the first actionable row that is not dismissed for this version is offered per call.
         foreach (var row in Installs)
         {
             var actionable = row.State == PluginInstallState.NotInstalled || row.State == PluginInstallState.Outdated;
             if (!actionable) continue;
+            if (_settingsService.GetXPlanePluginInstall(row.Path)?.DismissedAtVersion == _versionService.PegasusVersion) continue;
             await InstallOrUpdate(row);
             return;
         }
@@ -278,9 +278,8 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
 
         for (var i = 0; i < Installs.Count; i++)
         {
-            // Unlike discovery, this match is ordinal and case-sensitive, so the same folder typed
-            // with different casing adds a second row.
-            if (Installs[i].Path == path)
+            // Matched ignoring case, as discovery does, so the same folder in other casing replaces its row.
+            if (string.Equals(Installs[i].Path, path, StringComparison.OrdinalIgnoreCase))
             {
                 Installs[i] = newRow;
                 return;

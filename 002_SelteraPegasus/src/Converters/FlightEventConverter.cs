@@ -446,7 +446,7 @@ public class FlightEventConverter : IFlightEventConverter
         // Rounding up means a flight of 0:00:01 is shown as 00:01 rather than 00:00.
         var roundedUpDuration = RoundUpToMinute(flightEvent.FlightDuration);
 
-        logs.Add(CreateLog("Arrived, flight duration: " + $"{roundedUpDuration.Hours:00}:{roundedUpDuration.Minutes:00}", "arrived", flightEvent.Timestamp));
+        logs.Add(CreateLog("Arrived, flight duration: " + $"{(int)roundedUpDuration.TotalHours:00}:{roundedUpDuration.Minutes:00}", "arrived", flightEvent.Timestamp));
         logs.Add(CreateLog("The flight may now be ended", "flight_ended", flightEvent.Timestamp));
 
         return logs;
@@ -558,7 +558,7 @@ public class FlightEventConverter : IFlightEventConverter
         if (time.Seconds > 0)
             time = time.Add(TimeSpan.FromMinutes(1));
 
-        // Rebuilding from Hours and Minutes also clears any milliseconds that Add carried over.
-        return new TimeSpan(time.Hours, time.Minutes, 0);
+        // Rebuilding from Days, Hours and Minutes also clears any milliseconds that Add carried over.
+        return new TimeSpan(time.Days, time.Hours, time.Minutes, 0);
     }
 }

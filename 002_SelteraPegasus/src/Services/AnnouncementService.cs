@@ -198,7 +198,7 @@ public class AnnouncementService : IAnnouncementService
 
         else if (flightPhase == FlightPhase.TaxiIn && !this.isSoundLandingPlayed)
         {
-            this.AddAnnouncement(FlightPhase.TaxiIn, AnnouncementSound.Taxi, flight.SoundLanding);
+            this.AddAnnouncement(FlightPhase.TaxiIn, AnnouncementSound.Landing, flight.SoundLanding);
             this.isSoundLandingPlayed = true;
         }
 

@@ -119,6 +119,8 @@ public class ApplicationService : IApplicationService
         this.sentryService.ConfigureScope(null, null);
 
         this.ApiConnectionChanged?.Invoke(this, new ApiConnectionEventArgs(ApiConnectionStatus.NotConnected));
+        this.IsFlightStarted = false;
+        this.IsFlightEnded = false;
         this.SetPilot(null);
         this.SetUser(null);
         this.ChangeApplicationState();
@@ -373,7 +375,7 @@ public class ApplicationService : IApplicationService
             FlightPhase.Landing => "Landing",
             FlightPhase.TaxiIn => "Taxiing to Gate",
             FlightPhase.Shutdown => "Engines Shutdown",
-            FlightPhase.Completed => "Engines Shutdown",
+            FlightPhase.Completed => "Flight Completed",
             FlightPhase.GoAround => "Executing Go-Around",
             FlightPhase.Crashed => "Crashed",
             _ => throw new ArgumentOutOfRangeException(nameof(flightPhase), flightPhase, "Unknown flight phase"),

@@ -594,7 +594,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
                 LiftOffFlightEvent flightEvent = CreateLiftOffFlightEvent(timestamp,
                                                                           runningTime,
                                                                           takeOffData.flightData.Pitch,
-                                                                          flightState.TakeOffRotationMaxPitch ?? takeOffData.flightData.Roll,
+                                                                          flightState.TakeOffRotationMaxPitch ?? takeOffData.flightData.Pitch,
                                                                           takeOffData.flightData.Roll,
                                                                           takeOffData.flightData.IndicatedAirspeed);
                 flightState.Events.Enqueue(flightEvent);
@@ -920,17 +920,17 @@ public class FlightDataProcessingService : IFlightDataProcessingService
         if (last200msData == null)
             return false;
 
-        // remove all values after first airborne flight data
+        // remove all values up to and including the last airborne flight data
         int firstAirborneDataIndex = last200msData.FindLastIndex(v => !v.flightData.IsOnGround);
-        if (firstAirborneDataIndex < last200msData.Count - 1)
-            last200msData.RemoveRange(firstAirborneDataIndex + 1, last200msData.Count - (firstAirborneDataIndex + 1));
+        if (firstAirborneDataIndex >= 0)
+            last200msData.RemoveRange(0, firstAirborneDataIndex + 1);
 
         if (last200msData.Count == 0)
             return false;
 
         // check if there are at least 200ms on the ground
         TimeSpan timeWindowStart;
-        int      firstGroundDataIndex = last200msData.FindLastIndex(v => v.flightData.IsOnGround);
+        int      firstGroundDataIndex = last200msData.FindIndex(v => v.flightData.IsOnGround);
         if (firstGroundDataIndex >= 0)
             timeWindowStart = last200msData[firstGroundDataIndex].runningTime;
         else

@@ -119,8 +119,8 @@ public partial class FlapWizardCaptureViewModel : ViewModelBase
     [RelayCommand]
     private void RemoveDeclared(string label)
     {
-        // Unlike selection this is not gated on the declare phase; the list itself is what the
-        // walk indexes.
+        // Gated on the declare phase like selection; the list itself is what the walk indexes.
+        if (!IsDeclarePhase) return;
         DeclaredLabels.Remove(label);
         DeclareDoneCommand.NotifyCanExecuteChanged();
     }

@@ -274,6 +274,7 @@ public partial class FlapWizardViewModel : ViewModelBase
                 if (!needsFlapCapture)
                 {
                     logger.LogInformation("Flap data for this aircraft is present and uncontradicted — skipping the flap capture steps.");
+                    activeSession = null;
                     BeginSystemsOrSubmit();
                 }
                 else

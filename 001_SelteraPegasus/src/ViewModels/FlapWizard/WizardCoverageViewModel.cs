@@ -48,6 +48,7 @@ public partial class WizardCoverageViewModel : ViewModelBase
         // The gap list is fixed at Begin; answers do not remove categories, so the progress total
         // stays stable.
         gaps = captureSession.UncoveredCategories().ToList();
+        OnPropertyChanged(nameof(HasGaps));
         answers.Clear();
         AnsweredLines.Clear();
         SwitchOptions.Clear();

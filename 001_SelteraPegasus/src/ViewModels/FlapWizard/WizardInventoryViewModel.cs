@@ -201,6 +201,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
             q.IsSelected = false;
         }
         ComposerLabel = chip.Text;
+        OnPropertyChanged(nameof(ComposedLabel));
         // The seed position count comes from the table. Labels without an entry, and typed labels,
         // start at 2.
         ComposerPositions = DefaultPositions.GetValueOrDefault(chip.Text, 2);

@@ -45,8 +45,9 @@ public partial class WizardPitotViewModel : ViewModelBase
     /// Complete either as an automatic aircraft (nothing to do), as absent, as skipped, or once both
     /// of the two deliberate toggles have been captured.
     /// </summary>
-    public bool IsComplete => Mode is "automatic" or "absent" or "skipped" || (Mode == "manual" && captures >= 2);
+    public bool IsComplete => Mode is "automatic" or "absent" or "skipped" || (Mode == "manual" && captures == 3);
 
+    /// <summary>Accepted captures: 1 marks an ON, 2 an OFF; 3 once both are in.</summary>
     private int captures;
 
     public WizardPitotViewModel()
@@ -134,9 +135,8 @@ public partial class WizardPitotViewModel : ViewModelBase
             }
 
             CaptureError = null;
-            // Only the number of accepted captures is counted, not whether they were ON or OFF;
-            // two ON captures also reach 2.
-            captures++;
+            // ON and OFF are kept apart, so two ON captures do not complete the step.
+            captures |= on ? 1 : 2;
             CapturedLines.Add($"{stop.PositionLabel} — {stop.TotalChanged} change(s) recorded");
             OnPropertyChanged(nameof(IsComplete));
         }

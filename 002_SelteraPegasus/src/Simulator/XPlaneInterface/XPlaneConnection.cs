@@ -24,9 +24,9 @@ internal class XPlaneConnection : IDisposable
     private int dataRefIndex;
     /// <summary>
     /// Keyed by sender index. A string DataRef appears once per index it owns, so the same object
-    /// can sit under many keys.
+    /// can sit under many keys. Concurrent, as the receive loop reads it while DataRefs are registered.
     /// </summary>
-    private readonly Dictionary<int, IXPlaneDataRef> subscribedDataRefs;
+    private readonly IDictionary<int, IXPlaneDataRef> subscribedDataRefs;
 
     public DateTime? LastMessageTime { get; private set; }
 
@@ -37,7 +37,7 @@ internal class XPlaneConnection : IDisposable
         receiveCancellationTokenSource = new CancellationTokenSource();
         udpSender = new UdpClient();
         dataRefIndex = 1;
-        subscribedDataRefs = new Dictionary<int, IXPlaneDataRef>();
+        subscribedDataRefs = new ConcurrentDictionary<int, IXPlaneDataRef>();
     }
 
     /// <summary>
@@ -222,8 +222,7 @@ internal class XPlaneConnection : IDisposable
         for (var i = 0; i < length; i++)
         {
             var senderIndex = dataRefString.SenderIndexStart + i;
-            // Dictionary.Add throws if an index is already taken, which can happen after
-            // DeRegisterAll resets the counter while the old entries are still in the map.
+            // Add throws if an index is already taken; DeRegisterAll empties the map with the counter.
             subscribedDataRefs.Add(senderIndex, dataRefString);
             var buffer = CreateDataRefMessage(dataRefString, i, frequency);
             udpSender.Send(buffer, buffer.Length);
@@ -294,7 +293,8 @@ internal class XPlaneConnection : IDisposable
                 rateLimitCounter += toDeregister;
             }
         }
-        // Only the index counter is reset. The subscription map keeps its entries.
+        // The map is emptied with the counter, so the next registration can take index 1 again.
+        subscribedDataRefs.Clear();
         dataRefIndex = 1;
     }
     public async Task DeRegisterAllDataRefsAsync()
@@ -328,6 +328,7 @@ internal class XPlaneConnection : IDisposable
             }
         }
 
+        subscribedDataRefs.Clear();
         dataRefIndex = 1;
     }
 

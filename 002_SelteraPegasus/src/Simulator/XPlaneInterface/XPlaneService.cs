@@ -373,6 +373,9 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
     {
         connection?.Dispose();
         connection = null;
+        // The next connection registers the add-on's datarefs again for the aircraft loaded then.
+        currentAircraftPath = null;
+        cl650FlapsValueDataRef = null;
     }
 
     /// <summary>
