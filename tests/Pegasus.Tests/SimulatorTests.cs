@@ -130,8 +130,8 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
 
     /// <summary>A short flight at 5000 ft through FlightDataProcessingService, ending parked for 10 s
     /// with the engines off; the phases it passes are added to phases. With bounce it is thrown up for
-    /// a second after touchdown, skims the runway for 0.1 s and is up for another second (sampled ten times
-    /// a second, as the data timer does).</summary>
+    /// a second after touchdown, skims the runway for 0.1 s and is up for another second, sampled ten times
+    /// a second so that the 300 ms bounce window holds several samples.</summary>
     internal static FlightState FlyScriptedFlight(Booking booking, List<FlightPhase> phases, bool bounce = false)
     {
         var clock = new Clock();
@@ -180,12 +180,12 @@ public sealed class SimulatorTests(ApiStandIn api) : IClassFixture<ApiStandIn>, 
         (flaps, gear) = (1, true);
         Fly(155, () => alt -= 12.5);
         (ground, alt, vs, flaps) = (true, 0, 0, 0);
-        foreach (var (onGround, seconds) in bounce ? [(true, 0.5), (false, 1), (true, 0.1), (false, 1), (true, 1)] : Array.Empty<(bool, double)>())
-        {
-            ground = onGround;
-            Fly(seconds, null, 10);
-        }
-        ground = true;
+        if (bounce)
+            foreach (var (onGround, seconds) in new[] { (true, 0.5), (false, 1.0), (true, 0.1), (false, 1.0), (true, 1.0) })
+            {
+                ground = onGround;
+                Fly(seconds, null, 10);
+            }
         Fly(15, () => gs = Math.Max(gs - 5, 15));
         (gs, engines) = (0, false);
         Fly(10);
