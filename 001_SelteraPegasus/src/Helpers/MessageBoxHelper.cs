@@ -21,11 +21,11 @@ public static class MessageBoxHelper
                 return;
             }
 
-            var messageBoxStandardParams = MessageBoxManager.GetMessageBoxStandard(title, text,
+            var messageBox = MessageBoxManager.GetMessageBoxStandard(title, text,
                 ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info, windowStartupLocation: WindowStartupLocation.CenterScreen);
             // Shown as a popup owned by the main window, and the call waits until the box is
             // closed.
-            await messageBoxStandardParams.ShowAsPopupAsync(desktop.MainWindow);
+            await messageBox.ShowAsPopupAsync(desktop.MainWindow);
         }
     }
 
@@ -38,10 +38,10 @@ public static class MessageBoxHelper
                 return;
             }
 
-            var messageBoxStandardParams = MessageBoxManager.GetMessageBoxStandard(title, text,
+            var messageBox = MessageBoxManager.GetMessageBoxStandard(title, text,
                 ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning, windowStartupLocation: WindowStartupLocation.CenterScreen);
             // Same as the info box, but with the warning icon.
-            await messageBoxStandardParams.ShowAsPopupAsync(desktop.MainWindow);
+            await messageBox.ShowAsPopupAsync(desktop.MainWindow);
         }
     }
 }

@@ -120,11 +120,11 @@ public class UpdateService : IUpdateService
 
             // A manual stable switch is opting out of beta. Record the installed beta we're
             // leaving behind so the nudge never re-prompts for that build.
-            if (target == ReleaseChannel.Stable && mgr.CurrentVersion is { } v)
+            if (target == ReleaseChannel.Stable && mgr.CurrentVersion is { } installedVersion)
             {
                 // Stores only major.minor.patch, so any prerelease or build suffix is dropped from
                 // the marker.
-                settingsService.LastBetaNudgeVersion = $"{v.Major}.{v.Minor}.{v.Patch}";
+                settingsService.LastBetaNudgeVersion = $"{installedVersion.Major}.{installedVersion.Minor}.{installedVersion.Patch}";
                 if (!settingsService.SaveSettings())
                     this.logger.LogWarning("Failed to persist beta opt-out marker; the beta nudge may reappear after the switch");
             }

@@ -43,10 +43,10 @@ public class VersionService : IVersionService
                 return null;
             }
 
-            var indexOf = informationalVersion.IndexOf("-", StringComparison.InvariantCulture);
+            var hyphenIndex = informationalVersion.IndexOf("-", StringComparison.InvariantCulture);
             // Takes the text after the first hyphen as the beta number. "1.4.2-3" gives 3, while
             // "1.4.2-beta3" and a leading hyphen give null.
-            if (indexOf > 0 && int.TryParse(informationalVersion[(indexOf + 1)..], out var beta))
+            if (hyphenIndex > 0 && int.TryParse(informationalVersion[(hyphenIndex + 1)..], out var beta))
             {
                 return beta;
             }

@@ -54,10 +54,9 @@ public class WindowLocationService : IWindowLocationService
             return;
         }
 
-        var windowState = mainWindow.WindowState;
         // Maximized and minimized positions are not stored, so restoring brings back the last
         // normal placement.
-        if (windowState != WindowState.Normal)
+        if (mainWindow.WindowState != WindowState.Normal)
         {
             return;
         }

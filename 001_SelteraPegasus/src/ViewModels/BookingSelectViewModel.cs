@@ -73,8 +73,7 @@ public partial class BookingSelectViewModel : ViewModelBase
         
         foreach (var pilot in pilots)
         {
-            var item = new BookingSelectItemViewModel(pilot, themeService, logger);
-            BookingList.Add(item);
+            BookingList.Add(new BookingSelectItemViewModel(pilot, themeService, logger));
         }
         
         // Set only after filling, so only an empty pilot list shows the no-bookings state.

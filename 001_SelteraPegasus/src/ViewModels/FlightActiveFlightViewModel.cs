@@ -268,14 +268,14 @@ public partial class FlightActiveFlightViewModel : ViewModelBase
         if (engines == null)
             return null;
 
-        var linebreakEngines = new string[engines.Length];
+        var engineTexts = new string[engines.Length];
 
         for (int i = 0; i < engines.Length; i++)
         {
-            linebreakEngines[i] = $"[{(i + 1)}] {(engines[i] ? "ON " : "OFF")}";
+            engineTexts[i] = $"[{(i + 1)}] {(engines[i] ? "ON " : "OFF")}";
         }
 
-        return string.Join("  ", linebreakEngines);
+        return string.Join("  ", engineTexts);
     }
 
     /// <summary>

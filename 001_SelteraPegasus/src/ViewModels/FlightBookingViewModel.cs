@@ -265,7 +265,7 @@ public partial class FlightBookingViewModel : ViewModelBase
         await _navigationService.OpenBookingSelection(false);
     }
 
-    [RelayCommand(CanExecute = "CanCancel")]
+    [RelayCommand(CanExecute = nameof(CanCancel))]
     private async Task Cancel()
     {
         _logger.LogTrace("Flight - Booking: Cancel");
@@ -274,7 +274,7 @@ public partial class FlightBookingViewModel : ViewModelBase
         await _navigationService.OpenBookingSelection(false);
     }
 
-    [RelayCommand(CanExecute = "CanStartFlight")]
+    [RelayCommand(CanExecute = nameof(CanStartFlight))]
     private async Task StartFlight()
     {
         _flightViewModel.IsLoading = true;

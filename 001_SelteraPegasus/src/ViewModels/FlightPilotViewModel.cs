@@ -11,7 +11,7 @@ namespace Seltera.Pegasus.ViewModels;
 
 public partial class FlightPilotViewModel : ViewModelBase
 {
-    private readonly ILogger<FlightBookingViewModel> logger;
+    private readonly ILogger<FlightPilotViewModel> logger;
     private readonly INavigationService navigationService;
     private readonly IApplicationService applicationService;
     private readonly IHtmlService htmlService;
@@ -52,7 +52,7 @@ public partial class FlightPilotViewModel : ViewModelBase
     /// <param name="applicationService">Application Service</param>
     /// <param name="htmlService">HTML Service</param>
     /// <param name="themeService">Theme Service</param>
-    public FlightPilotViewModel(ILogger<FlightBookingViewModel> logger, INavigationService navigationService, IApplicationService applicationService, IHtmlService htmlService, IThemeService themeService)
+    public FlightPilotViewModel(ILogger<FlightPilotViewModel> logger, INavigationService navigationService, IApplicationService applicationService, IHtmlService htmlService, IThemeService themeService)
     {
         this.logger = logger;
         this.navigationService = navigationService;

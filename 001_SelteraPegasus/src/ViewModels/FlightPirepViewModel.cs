@@ -116,17 +116,17 @@ public partial class FlightPirepViewModel : ViewModelBase
         
         // Events are sorted by timestamp before conversion; one flight event may expand to several
         // rows, all sharing that event's flight time.
-        var iList = simulatorDataService.FlightState.Events
+        var eventItems = simulatorDataService.FlightState.Events
             .OrderBy(e => e.Timestamp)
             .SelectMany(Convert)
             .ToList();
         
-        EventList = new ObservableCollection<FlightEventItemViewModel>(iList);
+        EventList = new ObservableCollection<FlightEventItemViewModel>(eventItems);
 
         // Preselects the last row so the newest event is highlighted; nothing is selected when the
         // log is empty.
-        if (iList.Count > 0)
-            SelectedEvent = iList[^1];
+        if (eventItems.Count > 0)
+            SelectedEvent = eventItems[^1];
     }
 
     private List<FlightEventItemViewModel> Convert(Models.FlightEvents.FlightEvent flightEvent)

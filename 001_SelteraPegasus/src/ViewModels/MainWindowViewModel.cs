@@ -122,9 +122,9 @@ public partial class MainWindowViewModel : ViewModelBase
         try
         {
             //Check for updates
-            UpdateManager um = new UpdateManager(settingsService.UpdateUrl);
+            UpdateManager updateManager = new UpdateManager(settingsService.UpdateUrl);
             // A null result means no newer release was found at UpdateUrl.
-            UpdateInfo? newVersion = await um.CheckForUpdatesAsync();
+            UpdateInfo? newVersion = await updateManager.CheckForUpdatesAsync();
 
             if (newVersion is null)
             {

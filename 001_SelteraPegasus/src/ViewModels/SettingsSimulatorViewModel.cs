@@ -109,5 +109,5 @@ public partial class SettingsSimulatorViewModel : ViewModelBase
     private SimulatorConnectionType MsFsConnectionType => UseSimConnect ? SimulatorConnectionType.SimConnect : SimulatorConnectionType.Fsuipc;
     private SimulatorConnectionType XPlaneConnectionType => UseXpuipc ? SimulatorConnectionType.Xpuipc : SimulatorConnectionType.XPlaneUdp;
     private string? Ip => string.IsNullOrWhiteSpace(XPlaneIpAddress) ? null : XPlaneIpAddress.Trim();
-    private int? Port => int.TryParse(XPlanePort, out var port) && port is > 0 and < 65536 ? port : null;
+    private int? Port => int.TryParse(XPlanePort, out var port) && port is > IPEndPoint.MinPort and <= IPEndPoint.MaxPort ? port : null;
 }

@@ -60,8 +60,7 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
         var rows = new ObservableCollection<XPlanePluginInstallRow>();
         try
         {
-            var found = _installLocator.FindInstalls();
-            foreach (var install in found)
+            foreach (var install in _installLocator.FindInstalls())
             {
                 var state = _installer.GetState(install.Path);
                 rows.Add(new XPlanePluginInstallRow(install.Path, install.Version, state, Describe(install.Version, state)));
@@ -101,13 +100,13 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
     private static string Describe(XPlaneVersionTag version, PluginInstallState state)
     {
         // Unknown version tags get a generic label that still states the 11.50 minimum.
-        var v = version switch
+        var versionText = version switch
         {
             XPlaneVersionTag.XP11 => "X-Plane 11 (requires 11.50+, beta)",
             XPlaneVersionTag.XP12 => "X-Plane 12",
             _ => "X-Plane (requires 11.50+)",
         };
-        var s = state switch
+        var stateText = state switch
         {
             PluginInstallState.NotInstalled => "not installed",
             PluginInstallState.Ok => "up to date",
@@ -115,7 +114,7 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
             PluginInstallState.NeedsRepair => "needs repair",
             _ => "unknown",
         };
-        return $"{v} — {s}";
+        return $"{versionText} — {stateText}";
     }
 
     [RelayCommand]
@@ -246,10 +245,9 @@ public partial class SettingsXPlanePluginViewModel : ViewModelBase
         });
         // Cancelling the picker gives an empty list; nothing is registered then.
         if (folders.Count != 1) return;
-        var selected = folders[0].Path.LocalPath;
         // The path is made absolute before it is validated, stored and matched against existing
         // rows.
-        RegisterPickedInstall(Path.GetFullPath(selected));
+        RegisterPickedInstall(Path.GetFullPath(folders[0].Path.LocalPath));
     }
 
     internal void RegisterPickedInstall(string path)

@@ -6,7 +6,7 @@ public partial class BetaHomeView : UserControl
 {
     public BetaHomeView()
     {
-        // Loads the markup only; the parent must set DataContext to a BetaHomeVM.
+        // Loads the markup only; the parent must set DataContext to a BetaHomeViewModel.
         InitializeComponent();
     }
 }

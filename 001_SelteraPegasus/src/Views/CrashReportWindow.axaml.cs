@@ -14,7 +14,7 @@ public partial class CrashReportWindow : Window
     /// </summary>
     public CrashReportWindow()
     {
-        // Loads the AXAML layout; its bindings expect a CrashReportViewModel DataContext, never
+        // Loads the AXAML layout; its bindings expect a CrashReportWindowViewModel DataContext, never
         // set here.
         InitializeComponent();
     }

@@ -6,7 +6,7 @@ namespace Seltera.Pegasus.Views;
 public partial class SettingsHelpView : UserControl
 {
     /// <summary>
-    /// Markup bindings expect a SettingsViewModel DataContext.
+    /// Markup bindings expect a SettingsHelpViewModel DataContext.
     /// </summary>
     public SettingsHelpView()
     {

@@ -9,7 +9,7 @@ namespace Seltera.Pegasus.Views;
 public partial class SettingsNavigationControl : UserControl
 {
     /// <summary>
-    /// Expects a SettingsViewModel DataContext; the XAML bindings are compiled against that type.
+    /// Expects a SettingsNavigationViewModel DataContext; the XAML bindings are compiled against that type.
     /// </summary>
     public SettingsNavigationControl()
     {

@@ -93,9 +93,8 @@ public partial class FlapWizardPreconditionsViewModel : ViewModelBase
 		EnginesRunning = data is not null && data.EngineRunning.Any(running => running);
 		BaselineWarning = BuildBaselineWarning(data);
 
-		var simulator = connectionService.FlightSimulator;
 		// Only X-Plane 12 needs the Web API, so other simulators pass the check without a probe.
-		WebApiRequired = IsConnected && simulator == FlightSimulator.XPlane12;
+		WebApiRequired = IsConnected && connectionService.FlightSimulator == FlightSimulator.XPlane12;
 		if (WebApiRequired)
 		{
 			// Fire-and-forget: the probe updates WebApiAvailable and the status later, so

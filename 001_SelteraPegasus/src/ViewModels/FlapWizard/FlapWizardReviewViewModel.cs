@@ -53,10 +53,10 @@ public partial class FlapWizardReviewViewModel : ViewModelBase
 		}
 
 		// The no-movement check applies only when capability is "full_deflection".
-		bool flagAircraft = capability == "full_deflection";
+		bool isFullDeflection = capability == "full_deflection";
 		// Compares left deflection only; all values equal to the first means the surfaces never
 		// moved.
-		if (flagAircraft && forward.All(position => position.FlapsDeflectionLeft == forward[0].FlapsDeflectionLeft))
+		if (isFullDeflection && forward.All(position => position.FlapsDeflectionLeft == forward[0].FlapsDeflectionLeft))
 		{
 			return "The flap surfaces never moved during this capture — the data is likely unusable. Only submit if you are certain the aircraft was powered with hydraulics available.";
 		}

@@ -363,7 +363,7 @@ public partial class FlapWizardViewModel : ViewModelBase
             WizardSpoilersViewModel => brakeVm,
             FlapWizardSubmitViewModel => !needsSystemsCapture
                 ? (activeSession is not null ? reviewVm : preconditionsVm)
-                : (ViewModelBase)spoilersVm,
+                : spoilersVm,
             _ => CurrentStep
         };
     }

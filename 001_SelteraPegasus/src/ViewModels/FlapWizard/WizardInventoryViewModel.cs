@@ -26,7 +26,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
         "NAV", "POSITION", "NAV & LOGO", "BEACON", "ANTI COLLISION", "STROBE", "LANDING", "TAXI",
         "NOSE", "RWY TURNOFF", "WING", "LOGO", "WHEEL WELL", "RECOG"
     ];
-    public static readonly string[] LabelChips2 = ["POSN", "ANT COLL", "RED BCN", "FLARE", "HI INT", "WING INSP", "RECOG/TAXI"];
+    public static readonly string[] SecondaryLabelChips = ["POSN", "ANT COLL", "RED BCN", "FLARE", "HI INT", "WING INSP", "RECOG/TAXI"];
 
     // The qualifier chips that tell two switches with the same label apart.
     public static readonly string[] QualifierChips =
@@ -70,7 +70,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
         {
             Chips.Add(new ChipItem { Text = label });
         }
-        foreach (string label in LabelChips2)
+        foreach (string label in SecondaryLabelChips)
         {
             Chips.Add(new ChipItem { Text = label, IsSecondary = true });
         }

@@ -45,10 +45,10 @@ public partial class WizardPitotViewModel : ViewModelBase
     /// Complete either as an automatic aircraft (nothing to do), as absent, as skipped, or once both
     /// of the two deliberate toggles have been captured.
     /// </summary>
-    public bool IsComplete => Mode is "automatic" or "absent" or "skipped" || (Mode == "manual" && captures == 3);
+    public bool IsComplete => Mode is "automatic" or "absent" or "skipped" || (Mode == "manual" && capturedStates == 3);
 
     /// <summary>Accepted captures: 1 marks an ON, 2 an OFF; 3 once both are in.</summary>
-    private int captures;
+    private int capturedStates;
 
     public WizardPitotViewModel()
     {
@@ -64,10 +64,10 @@ public partial class WizardPitotViewModel : ViewModelBase
         session = captureSession;
         // Mode is cleared to null, so the step counts as incomplete until a mode is chosen.
         Mode = null;
-        captures = 0;
+        capturedStates = 0;
         CapturedLines.Clear();
         CaptureError = null;
-        // IsComplete depends on the plain field captures, which raises no notification of its own,
+        // IsComplete depends on the plain field capturedStates, which raises no notification of its own,
         // so it has to be raised by hand.
         OnPropertyChanged(nameof(IsComplete));
     }
@@ -84,7 +84,7 @@ public partial class WizardPitotViewModel : ViewModelBase
         // after it is chosen.
         Mode = newMode;
         session.SetPitotMode(newMode);
-        captures = 0;
+        capturedStates = 0;
         CapturedLines.Clear();
 
         // Even when the automatic snapshot returns null, Mode is already "automatic", so the step
@@ -103,7 +103,7 @@ public partial class WizardPitotViewModel : ViewModelBase
             CapturedLines.Add("Recorded: no pitot heat control on this aircraft.");
         }
 
-        // Raised again because captures and the collection changed without any notifying setter.
+        // Raised again because capturedStates and the collection changed without any notifying setter.
         OnPropertyChanged(nameof(IsComplete));
         logger?.LogInformation("Pitot mode: {Mode}", newMode);
     }
@@ -136,7 +136,7 @@ public partial class WizardPitotViewModel : ViewModelBase
 
             CaptureError = null;
             // ON and OFF are kept apart, so two ON captures do not complete the step.
-            captures |= on ? 1 : 2;
+            capturedStates |= on ? 1 : 2;
             CapturedLines.Add($"{stop.PositionLabel} — {stop.TotalChanged} change(s) recorded");
             OnPropertyChanged(nameof(IsComplete));
         }
