@@ -74,14 +74,14 @@ public class FlightEventConverter : IFlightEventConverter
     {
         // The date on the version line comes from the event timestamp and uses dots as separators,
         // for example 2024.03.05.
-        return [CreateLog($"Pegasus {flightEvent.PegasusVersion} {flightEvent.Timestamp:yyyy.MM.dd}", "date", flightEvent.Timestamp),
-                CreateLog("OS: " + flightEvent.OperatingSystem, "operating_system", flightEvent.Timestamp)];
+        return [CreateLog($"Pegasus {flightEvent.PegasusVersion} {flightEvent.Timestamp:yyyy.MM.dd}", EventLogTypes.Date, flightEvent.Timestamp),
+                CreateLog("OS: " + flightEvent.OperatingSystem, EventLogTypes.OperatingSystem, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(SimulatorFlightEvent flightEvent)
     {
-        return [CreateLog("Simulator Connection: " + flightEvent.Connection, "simulator_connection", flightEvent.Timestamp),
-                CreateLog("Simulator: " + flightEvent.Simulator, "simulator", flightEvent.Timestamp)];
+        return [CreateLog("Simulator Connection: " + flightEvent.Connection, EventLogTypes.SimulatorConnection, flightEvent.Timestamp),
+                CreateLog("Simulator: " + flightEvent.Simulator, EventLogTypes.Simulator, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(AircraftFlightEvent flightEvent)
@@ -94,35 +94,35 @@ public class FlightEventConverter : IFlightEventConverter
         string changed = flightEvent.IsChange ? " changed" : "";
 
         if (!string.IsNullOrWhiteSpace(flightEvent.AddonName))
-            logs.Add(CreateLog("Addon" + changed + ": " + flightEvent.AddonName.Trim(), flightEvent.IsChange ? "aircraft_changed" : "aircraft", flightEvent.Timestamp));
+            logs.Add(CreateLog("Addon" + changed + ": " + flightEvent.AddonName.Trim(), flightEvent.IsChange ? EventLogTypes.AircraftChanged : EventLogTypes.Aircraft, flightEvent.Timestamp));
 
         if (!string.IsNullOrWhiteSpace(flightEvent.Name))
-            logs.Add(CreateLog("Aircraft" + changed + ": " + flightEvent.Name.Trim(), flightEvent.IsChange ? "aircraft_changed" : "aircraft", flightEvent.Timestamp));
+            logs.Add(CreateLog("Aircraft" + changed + ": " + flightEvent.Name.Trim(), flightEvent.IsChange ? EventLogTypes.AircraftChanged : EventLogTypes.Aircraft, flightEvent.Timestamp));
 
         if (!string.IsNullOrWhiteSpace(flightEvent.TypeDesignator))
-            logs.Add(CreateLog("Aircraft Type" + changed + ": " + flightEvent.TypeDesignator.Trim(), flightEvent.IsChange ? "aircraft_changed" : "aircraft", flightEvent.Timestamp));
+            logs.Add(CreateLog("Aircraft Type" + changed + ": " + flightEvent.TypeDesignator.Trim(), flightEvent.IsChange ? EventLogTypes.AircraftChanged : EventLogTypes.Aircraft, flightEvent.Timestamp));
 
         if (!string.IsNullOrWhiteSpace(flightEvent.Livery))
-            logs.Add(CreateLog("Livery" + changed + ": " + flightEvent.Livery.Trim(), flightEvent.IsChange ? "aircraft_changed" : "aircraft", flightEvent.Timestamp));
+            logs.Add(CreateLog("Livery" + changed + ": " + flightEvent.Livery.Trim(), flightEvent.IsChange ? EventLogTypes.AircraftChanged : EventLogTypes.Aircraft, flightEvent.Timestamp));
 
         return logs;
     }
 
     private List<LogDto> ConvertEvent(DepartureParkingFlightEvent flightEvent)
     {
-        return [CreateLog($"Departing from stand {flightEvent.Stand}", "parking_departure", flightEvent.Timestamp)];
+        return [CreateLog($"Departing from stand {flightEvent.Stand}", EventLogTypes.ParkingDeparture, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(EngineFlightEvent flightEvent)
     {
-        var log = flightEvent.IsEngineOn ? CreateLog($"Engine {flightEvent.EngineNumber} is on", "engine_on", flightEvent.Timestamp) : CreateLog($"Engine {flightEvent.EngineNumber} is off", "engine_off", flightEvent.Timestamp);
+        var log = flightEvent.IsEngineOn ? CreateLog($"Engine {flightEvent.EngineNumber} is on", EventLogTypes.EngineOn, flightEvent.Timestamp) : CreateLog($"Engine {flightEvent.EngineNumber} is off", EventLogTypes.EngineOff, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(PushbackFlightEvent flightEvent)
     {
-        return [CreateLog($"Pushing back with {Math.Round(flightEvent.FuelWeight)} kg of fuel", "pushback", flightEvent.Timestamp)];
+        return [CreateLog($"Pushing back with {Math.Round(flightEvent.FuelWeight)} kg of fuel", EventLogTypes.Pushback, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(FlapsFlightEvent flightEvent)
@@ -135,20 +135,20 @@ public class FlightEventConverter : IFlightEventConverter
         {
             if (!string.IsNullOrEmpty(flightEvent.FlapsName))
             {
-                log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} ({flightEvent.FlapsName})", "flaps", flightEvent.Timestamp);
+                log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} ({flightEvent.FlapsName})", EventLogTypes.Flaps, flightEvent.Timestamp);
             }
             else
             {
-                log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition}", "flaps", flightEvent.Timestamp);
+                log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition}", EventLogTypes.Flaps, flightEvent.Timestamp);
             }
         }
         else if (!string.IsNullOrEmpty(flightEvent.FlapsName))
         {
-            log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} ({flightEvent.FlapsName}) at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", "flaps", flightEvent.Timestamp);
+            log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} ({flightEvent.FlapsName}) at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", EventLogTypes.Flaps, flightEvent.Timestamp);
         }
         else
         {
-            log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", "flaps", flightEvent.Timestamp);
+            log = CreateLog($"Flaps set to position {flightEvent.FlapsPosition} at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", EventLogTypes.Flaps, flightEvent.Timestamp);
         }
 
         return [log];
@@ -156,19 +156,19 @@ public class FlightEventConverter : IFlightEventConverter
 
     private List<LogDto> ConvertEvent(TaxiOutFlightEvent flightEvent)
     {
-        return [CreateLog("Taxiing to runway", "taxi_out", flightEvent.Timestamp)];
+        return [CreateLog("Taxiing to runway", EventLogTypes.TaxiOut, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(TaxiInFlightEvent flightEvent)
     {
-        return [CreateLog("Taxiing to gate", "taxi_in", flightEvent.Timestamp)];
+        return [CreateLog("Taxiing to gate", EventLogTypes.TaxiIn, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(TakeOffFlightEvent flightEvent)
     {
         // The mass is cast to int, while the fuel value stays a double after rounding. Both print
         // without decimals.
-        return [CreateLog($"Taking off, fuel: {Math.Round(flightEvent.FuelWeight)} kg, mass: {(int) Math.Round(flightEvent.TotalWeight)} kg", "takeoff", flightEvent.Timestamp)];
+        return [CreateLog($"Taking off, fuel: {Math.Round(flightEvent.FuelWeight)} kg, mass: {(int) Math.Round(flightEvent.TotalWeight)} kg", EventLogTypes.Takeoff, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(LiftOffFlightEvent flightEvent)
@@ -194,7 +194,7 @@ public class FlightEventConverter : IFlightEventConverter
 
         message += $", {Math.Round(flightEvent.IndicatedAirSpeed)} kts";
 
-        return [CreateLog(message, "liftoff", flightEvent.Timestamp)];
+        return [CreateLog(message, EventLogTypes.LiftOff, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(ClimbFlightEvent flightEvent)
@@ -216,7 +216,7 @@ public class FlightEventConverter : IFlightEventConverter
 
         message += $", {Math.Round(flightEvent.IndicatedAirSpeed)} kts";
 
-        return [CreateLog(message, "climb", flightEvent.Timestamp)];
+        return [CreateLog(message, EventLogTypes.Climb, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(GearFlightEvent flightEvent)
@@ -229,22 +229,22 @@ public class FlightEventConverter : IFlightEventConverter
         {
             if (flightEvent.IsOnGround)
             {
-                log = CreateLog("Gear lever lowered", "gear", flightEvent.Timestamp);
+                log = CreateLog("Gear lever lowered", EventLogTypes.Gear, flightEvent.Timestamp);
             }
             else
             {
-                log = CreateLog($"Gear lever lowered at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", "gear", flightEvent.Timestamp);
+                log = CreateLog($"Gear lever lowered at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", EventLogTypes.Gear, flightEvent.Timestamp);
             }
         }
         else
         {
             if (flightEvent.IsOnGround)
             {
-                log = CreateLog("Gear lever raised", "gear", flightEvent.Timestamp);
+                log = CreateLog("Gear lever raised", EventLogTypes.Gear, flightEvent.Timestamp);
             }
             else
             {
-                log = CreateLog($"Gear lever raised at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", "gear", flightEvent.Timestamp);
+                log = CreateLog($"Gear lever raised at {Math.Round(flightEvent.GroundAltitude)} ft at {Math.Round(flightEvent.IndicatedAirSpeed)} kts", EventLogTypes.Gear, flightEvent.Timestamp);
             }
         }
 
@@ -257,35 +257,35 @@ public class FlightEventConverter : IFlightEventConverter
         // which rounds to 350 and is shown as 35000. Math.Round rounds halves to even, so 34,950
         // gives 34,900.
         return [CreateLog($"Cruising at {Math.Round(flightEvent.IndicatedAltitude / 100d) * 100d} ft, pitch: {Math.Round(flightEvent.Pitch)}, {Math.Round(flightEvent.IndicatedAirSpeed)} kts",
-                          "cruise",
+                          EventLogTypes.Cruise,
                           flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(StepClimbFlightEvent flightEvent)
     {
         return [CreateLog($"Stepped to {Math.Round(flightEvent.IndicatedAltitude / 100d) * 100d} ft, pitch: {Math.Round(flightEvent.Pitch)}, {Math.Round(flightEvent.IndicatedAirSpeed)} kts",
-                          "step_climb",
+                          EventLogTypes.StepClimb,
                           flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(DescentFlightEvent flightEvent)
     {
-        return [CreateLog("Descending", "descent", flightEvent.Timestamp)];
+        return [CreateLog("Descending", EventLogTypes.Descent, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(ApproachFlightEvent flightEvent)
     {
-        return [CreateLog("Approaching", "approach", flightEvent.Timestamp)];
+        return [CreateLog("Approaching", EventLogTypes.Approach, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(FinalApproachFlightEvent flightEvent)
     {
-        return [CreateLog($"Final approach, {Math.Round(flightEvent.IndicatedAirSpeed)} kts", "final_approach", flightEvent.Timestamp)];
+        return [CreateLog($"Final approach, {Math.Round(flightEvent.IndicatedAirSpeed)} kts", EventLogTypes.FinalApproach, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(GoAroundFlightEvent flightEvent)
     {
-        return [CreateLog("Going around", "go_around", flightEvent.Timestamp)];
+        return [CreateLog("Going around", EventLogTypes.GoAround, flightEvent.Timestamp)];
     }
 
     /// <summary>
@@ -334,10 +334,10 @@ public class FlightEventConverter : IFlightEventConverter
         // The order of entries is fixed: the headline, then the title row, then one row per sample
         // in LandingData order. The title's column list must match the field order of each row
         // built below.
-        List<LogDto> log =
+        List<LogDto> logs =
         [
-                CreateLog(message.ToString(), "touchdown", flightEvent.Timestamp),
-                CreateLog("Landing report (altitude, indicated airspeed, vertical speed, pitch, roll, gear, frames per second)", "landing_report_title", flightEvent.Timestamp)
+                CreateLog(message.ToString(), EventLogTypes.Touchdown, flightEvent.Timestamp),
+                CreateLog("Landing report (altitude, indicated airspeed, vertical speed, pitch, roll, gear, frames per second)", EventLogTypes.LandingReportTitle, flightEvent.Timestamp)
         ];
 
         // Every row carries the touchdown event's timestamp rather than a time of its own, so the
@@ -378,10 +378,10 @@ public class FlightEventConverter : IFlightEventConverter
             // Frames per second is cast to int after rounding, so 29.6 is shown as "30 fps".
             message.Append($", {(int) Math.Round(landingDataItem.FramesPerSecond)} fps");
 
-            log.Add(CreateLog(message.ToString(), "landing_report_item", flightEvent.Timestamp));
+            logs.Add(CreateLog(message.ToString(), EventLogTypes.LandingReportItem, flightEvent.Timestamp));
         }
 
-        return log;
+        return logs;
     }
 
     private List<LogDto> ConvertEvent(BounceFlightEvent flightEvent)
@@ -416,7 +416,7 @@ public class FlightEventConverter : IFlightEventConverter
 
         message.Append($", {Math.Round(flightEvent.IndicatedAirSpeed)} kts");
 
-        return [CreateLog(message.ToString(), "bounce", flightEvent.Timestamp)];
+        return [CreateLog(message.ToString(), EventLogTypes.Bounce, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(LandingFlightEvent flightEvent)
@@ -425,10 +425,10 @@ public class FlightEventConverter : IFlightEventConverter
 
         // The diversion line is written only when both the distance and the airport are present,
         // and it always comes before the "landed" line.
-        if (flightEvent.DiversionDistance != null && !string.IsNullOrEmpty(flightEvent.DiversionAirport)) logs.Add(CreateLog($"Diverted {Math.Round(flightEvent.DiversionDistance.Value)} nm from planned arrival to {flightEvent.DiversionAirport}", "diverted", flightEvent.Timestamp));
+        if (flightEvent.DiversionDistance != null && !string.IsNullOrEmpty(flightEvent.DiversionAirport)) logs.Add(CreateLog($"Diverted {Math.Round(flightEvent.DiversionDistance.Value)} nm from planned arrival to {flightEvent.DiversionAirport}", EventLogTypes.Diverted, flightEvent.Timestamp));
         logs.Add(CreateLog(
                                $"Landed in {Math.Round(flightEvent.LandingDistanceFeet)} ft, fuel: {Math.Round(flightEvent.FuelWeight)} kg, mass: {(int) Math.Round(flightEvent.TotalWeight)} kg",
-                               "landed",
+                               EventLogTypes.Landed,
                                flightEvent.Timestamp));
 
         return logs;
@@ -441,20 +441,20 @@ public class FlightEventConverter : IFlightEventConverter
         // The stand line is written only when a stand is known. The duration and "may now be
         // ended" lines are always written, in that order.
         if (!string.IsNullOrEmpty(flightEvent.Stand))
-            logs.Add(CreateLog("Arrived at stand " + flightEvent.Stand, "parking_arrival", flightEvent.Timestamp));
+            logs.Add(CreateLog("Arrived at stand " + flightEvent.Stand, EventLogTypes.ParkingArrival, flightEvent.Timestamp));
 
         // Rounding up means a flight of 0:00:01 is shown as 00:01 rather than 00:00.
         var roundedUpDuration = RoundUpToMinute(flightEvent.FlightDuration);
 
-        logs.Add(CreateLog("Arrived, flight duration: " + $"{(int)roundedUpDuration.TotalHours:00}:{roundedUpDuration.Minutes:00}", "arrived", flightEvent.Timestamp));
-        logs.Add(CreateLog("The flight may now be ended", "flight_ended", flightEvent.Timestamp));
+        logs.Add(CreateLog("Arrived, flight duration: " + $"{(int)roundedUpDuration.TotalHours:00}:{roundedUpDuration.Minutes:00}", EventLogTypes.Arrived, flightEvent.Timestamp));
+        logs.Add(CreateLog("The flight may now be ended", EventLogTypes.FlightEnded, flightEvent.Timestamp));
 
         return logs;
     }
 
     private List<LogDto> ConvertEvent(PauseFlightEvent flightEvent)
     {
-        var log = flightEvent.IsPaused ? CreateLog("Sim paused", "pause", flightEvent.Timestamp) : CreateLog("Sim unpaused", "unpause", flightEvent.Timestamp);
+        var log = flightEvent.IsPaused ? CreateLog("Sim paused", EventLogTypes.Pause, flightEvent.Timestamp) : CreateLog("Sim unpaused", EventLogTypes.Unpause, flightEvent.Timestamp);
 
         return [log];
     }
@@ -463,60 +463,60 @@ public class FlightEventConverter : IFlightEventConverter
     {
         // An exact equality test against 1 selects the "normal" wording. Any other rate is printed
         // with G formatting in the invariant culture, for example "0.5x".
-        var log = flightEvent.SimulationRate == 1 ? CreateLog("Simulation rate set to normal", "sim_rate_normal", flightEvent.Timestamp) : CreateLog(FormattableString.Invariant($"Simulation rate set to {flightEvent.SimulationRate:G}x"), "sim_rate", flightEvent.Timestamp);
+        var log = flightEvent.SimulationRate == 1 ? CreateLog("Simulation rate set to normal", EventLogTypes.SimRateNormal, flightEvent.Timestamp) : CreateLog(FormattableString.Invariant($"Simulation rate set to {flightEvent.SimulationRate:G}x"), EventLogTypes.SimRate, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(SlewModeFlightEvent flightEvent)
     {
-        var log = flightEvent.IsSlewMode ? CreateLog("Slew mode entered", "slew_on", flightEvent.Timestamp) : CreateLog("Slew mode left", "slew_off", flightEvent.Timestamp);
+        var log = flightEvent.IsSlewMode ? CreateLog("Slew mode entered", EventLogTypes.SlewOn, flightEvent.Timestamp) : CreateLog("Slew mode left", EventLogTypes.SlewOff, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(CrashFlightEvent flightEvent)
     {
-        return [CreateLog("Aircraft has crashed", "crashed", flightEvent.Timestamp)];
+        return [CreateLog("Aircraft has crashed", EventLogTypes.Crashed, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(FuelIncreaseFlightEvent flightEvent)
     {
-        return [CreateLog($"Fuel quantity increased from {Math.Round(flightEvent.FuelWeightFrom)} to {Math.Round(flightEvent.FuelWeightTo)} kg", "fuel_increased", flightEvent.Timestamp)];
+        return [CreateLog($"Fuel quantity increased from {Math.Round(flightEvent.FuelWeightFrom)} to {Math.Round(flightEvent.FuelWeightTo)} kg", EventLogTypes.FuelIncreased, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(OverspeedFlightEvent flightEvent)
     {
-        var log = flightEvent.IsOverspeed ? CreateLog("Overspeed entered", "overspeed_entered", flightEvent.Timestamp) : CreateLog($"Overspeed left after a maximum airspeed of {Math.Round(flightEvent.MaxSpeed)} kts", "overspeed_left", flightEvent.Timestamp);
+        var log = flightEvent.IsOverspeed ? CreateLog("Overspeed entered", EventLogTypes.OverspeedEntered, flightEvent.Timestamp) : CreateLog($"Overspeed left after a maximum airspeed of {Math.Round(flightEvent.MaxSpeed)} kts", EventLogTypes.OverspeedLeft, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(StallFlightEvent flightEvent)
     {
-        var log = flightEvent.IsStall ? CreateLog("Stalling", "stall_entered", flightEvent.Timestamp) : CreateLog($"Stall recovered after a minimum speed of {Math.Round(flightEvent.MinSpeed)} kts", "stall_left", flightEvent.Timestamp);
+        var log = flightEvent.IsStall ? CreateLog("Stalling", EventLogTypes.StallEntered, flightEvent.Timestamp) : CreateLog($"Stall recovered after a minimum speed of {Math.Round(flightEvent.MinSpeed)} kts", EventLogTypes.StallLeft, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(RejectedTakeOffFlightEvent flightEvent)
     {
-        return [CreateLog("Rejected takeoff conditions met, returning to taxiing phase", "rejected_takeoff", flightEvent.Timestamp)];
+        return [CreateLog("Rejected takeoff conditions met, returning to taxiing phase", EventLogTypes.RejectedTakeoff, flightEvent.Timestamp)];
     }
 
     private List<LogDto> ConvertEvent(TaxiOverspeedFlightEvent flightEvent)
     {
         // A missing MaxGroundSpeed falls back to default, so the line then reports 0 kts.
         var log = flightEvent.IsOverspeed
-                          ? CreateLog($"Taxi overspeed entered at {Math.Round(flightEvent.GroundSpeed)} kts", "taxi_overspeed_entered", flightEvent.Timestamp)
-                          : CreateLog($"Taxi overspeed left after a maximum speed of {Math.Round(flightEvent.MaxGroundSpeed ?? default)} kts", "taxi_overspeed_left", flightEvent.Timestamp);
+                          ? CreateLog($"Taxi overspeed entered at {Math.Round(flightEvent.GroundSpeed)} kts", EventLogTypes.TaxiOverspeedEntered, flightEvent.Timestamp)
+                          : CreateLog($"Taxi overspeed left after a maximum speed of {Math.Round(flightEvent.MaxGroundSpeed ?? default)} kts", EventLogTypes.TaxiOverspeedLeft, flightEvent.Timestamp);
 
         return [log];
     }
 
     private List<LogDto> ConvertEvent(SimulatorConnectionFlightEvent flightEvent)
     {
-        var log = flightEvent.IsConnectionLost ? CreateLog("Simulator connection lost", "connection_lost", flightEvent.Timestamp) : CreateLog("Simulator connection reestablished", "connection_reestablished", flightEvent.Timestamp);
+        var log = flightEvent.IsConnectionLost ? CreateLog("Simulator connection lost", EventLogTypes.ConnectionLost, flightEvent.Timestamp) : CreateLog("Simulator connection reestablished", EventLogTypes.ConnectionReestablished, flightEvent.Timestamp);
 
         return [log];
     }
@@ -527,8 +527,8 @@ public class FlightEventConverter : IFlightEventConverter
         // SimulatorConnectionFlightEvent, so readers of Type see both kinds of event under the
         // same tags.
         var log = flightEvent.IsResumed
-                          ? CreateLog("Flight tracking resumed", "connection_reestablished", flightEvent.Timestamp)
-                          : CreateLog("Flight tracking must be manually resumed after reconnect", "connection_lost", flightEvent.Timestamp);
+                          ? CreateLog("Flight tracking resumed", EventLogTypes.ConnectionReestablished, flightEvent.Timestamp)
+                          : CreateLog("Flight tracking must be manually resumed after reconnect", EventLogTypes.ConnectionLost, flightEvent.Timestamp);
 
         return [log];
     }
