@@ -289,7 +289,7 @@ public partial class FlightBookingViewModel : ViewModelBase
             {
                 _flightViewModel.IsLoading = false;
                 await MessageBoxHelper.ShowWarningBox("Outdated FSUIPC",
-                    "Your FSUIPC version is outdated. Please update to version " + _simulatorConnectionService.MiniumConnectorVersion + " or later.");
+                    "Your FSUIPC version is outdated. Please update to version " + _simulatorConnectionService.MinimumConnectorVersion + " or later.");
                 return;
             }
 

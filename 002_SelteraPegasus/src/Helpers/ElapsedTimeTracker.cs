@@ -18,8 +18,8 @@ public class ElapsedTimeTracker(TimeProvider timeProvider)
             {
                 long timestamp = timeProvider.GetTimestamp();
                 
-                var intermediate = timeProvider.GetElapsedTime(startTimestamp.Value, timestamp);
-                return elapsed + intermediate;
+                var currentRun = timeProvider.GetElapsedTime(startTimestamp.Value, timestamp);
+                return elapsed + currentRun;
             }
             return elapsed;
         }

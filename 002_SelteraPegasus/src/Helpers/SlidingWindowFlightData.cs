@@ -15,13 +15,13 @@ public class SlidingWindowFlightData(TimeSpan maxWindowSize)
         values.Clear();
     }
 
-    public void Add(TimeSpan timestamp, DateTime realTime, FlightData value)
+    public void Add(TimeSpan runningTime, DateTime timestamp, FlightData flightData)
     {
         // Add the new value
-        values.AddLast((timestamp, realTime, value));
+        values.AddLast((runningTime, timestamp, flightData));
         
         // Remove old values outside the window
-        RemoveOldValues(timestamp);
+        RemoveOldValues(runningTime);
     }
     
     /// <summary>
@@ -30,7 +30,7 @@ public class SlidingWindowFlightData(TimeSpan maxWindowSize)
     private void RemoveOldValues(TimeSpan currentTime)
     {
         // Remove values that are older than the maximum window size
-        while (values.Count > 0 && currentTime - values.First!.Value.Item1 > maxWindowSize)
+        while (values.Count > 0 && currentTime - values.First!.Value.runningTime > maxWindowSize)
         {
             values.RemoveFirst();
         }
@@ -50,13 +50,13 @@ public class SlidingWindowFlightData(TimeSpan maxWindowSize)
             return null;
         }
         
-        var latestTime = values.Last!.Value.Item1;
+        var latestTime = values.Last!.Value.runningTime;
 
         // Define the cutoff time for the desired window size
         var cutoffTime = latestTime - windowSize;
 
         // Filter values that fall within the requested window size
-        var filtered = values.Where(v => v.Item1 >= cutoffTime).ToList();
+        var filtered = values.Where(v => v.runningTime >= cutoffTime).ToList();
 
         var oldestValue = values.First;
 
@@ -67,6 +67,6 @@ public class SlidingWindowFlightData(TimeSpan maxWindowSize)
         
         // Null unless the oldest stored entry reaches back to the cutoff. With allowSmallerWindow
         // set, whatever lies inside is returned instead.
-        return oldestValue.Value.Item1 > cutoffTime && allowSmallerWindow == false ? null : filtered;
+        return oldestValue.Value.runningTime > cutoffTime && allowSmallerWindow == false ? null : filtered;
     }
 }

@@ -19,13 +19,13 @@ public class SlidingWindowStatistics
         values.Clear();
     }
 
-    public void Add(TimeSpan timestamp, DateTime realTime, double value)
+    public void Add(TimeSpan runningTime, DateTime timestamp, double value)
     {
         // Add the new value
-        values.AddLast((timestamp, realTime, value));
+        values.AddLast((runningTime, timestamp, value));
         
         // Remove old values outside the window
-        RemoveOldValues(timestamp);
+        RemoveOldValues(runningTime);
     }
     
     private void RemoveOldValues(TimeSpan currentTime)
@@ -99,14 +99,14 @@ public class SlidingWindowStatistics
 
     public double? Median(TimeSpan windowSize)
     {
-        var values = GetValuesInWindow(windowSize)?.Select(x => x.Item3).OrderBy(x => x).ToList();
-        if (values == null)
+        var sortedValues = GetValuesInWindow(windowSize)?.Select(x => x.Item3).OrderBy(x => x).ToList();
+        if (sortedValues == null)
         {
             return null;
         }
-        var count = values.Count;
+        var count = sortedValues.Count;
         var middle = count / 2;
         // An even count averages the two middle values, so 1, 3, 5, 7 gives 4.
-        return count % 2 == 0 ? (values[middle - 1] + values[middle]) / 2 : values[middle];
+        return count % 2 == 0 ? (sortedValues[middle - 1] + sortedValues[middle]) / 2 : sortedValues[middle];
     }
 }

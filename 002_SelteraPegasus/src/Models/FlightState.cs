@@ -84,10 +84,10 @@ public class FlightState
 	/// Returns the first due, non-stale event, or null when none is due. Only one event is returned
 	/// per call, so call it in a loop to drain.
 	/// </summary>
-	public (ScheduledEventType Type, List<FlightEvent>? FlightEvent)? GetEvent()
+	public (ScheduledEventType Type, List<FlightEvent>? FlightEvents)? GetEvent()
 	{
 		// A strict comparison means an event due exactly now waits for the next call.
-		while(this.flightProcessingEvents.TryPeek(out var element, out var time) && time < this.flightProcessingTime.Elapsed)
+		while(this.flightProcessingEvents.TryPeek(out _, out var time) && time < this.flightProcessingTime.Elapsed)
 		{
 			var dequeuedElement = this.flightProcessingEvents.Dequeue();
 			this.validElementLookup.TryGetValue(dequeuedElement.EventType, out var existingElement);

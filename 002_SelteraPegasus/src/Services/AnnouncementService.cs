@@ -272,8 +272,7 @@ public class AnnouncementService : IAnnouncementService
     /// </summary>
     private (string SoundPath, bool IsFilePath, FlightPhase FlightPhase)? GetAnnouncement()
     {
-        var success = this.announcementEvents.TryPeek(out var announcementEvent, out var executionTime);
-        if (success && executionTime < this.timeService.GetDateTimeNowUtc())
+        if (this.announcementEvents.TryPeek(out _, out var executionTime) && executionTime < this.timeService.GetDateTimeNowUtc())
         {
             return this.announcementEvents.Dequeue();
         }

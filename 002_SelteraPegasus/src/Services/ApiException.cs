@@ -1,7 +1,7 @@
 namespace Seltera.Pegasus.Services;
 
 /// <summary>
-/// Exception thrown by ApiClient when API communication fails
+/// Exception thrown by SelteraApiV1Client when API communication fails
 /// </summary>
 public class ApiException : Exception
 {

@@ -224,9 +224,7 @@ public class ApplicationService : IApplicationService
         {
             try
             {
-                var success = this.discordService.Connect();
-
-                if (!success)
+                if (!this.discordService.Connect())
                 {
                     this.logger.LogWarning("Failed to initialize Discord RPC");
                 }

@@ -49,14 +49,14 @@ public class DiscordService(ILogger<DiscordService> logger) : IDiscordService, I
 
         client.OnConnectionFailed += Client_OnConnectionFailed;
 
-        var ret = client.Initialize();
+        var isInitialized = client.Initialize();
         // On a failed start the client is dropped, so a later Connect builds a fresh one.
-        if (!ret)
+        if (!isInitialized)
         {
             client.Dispose();
             client = null;
         }
-        return ret;
+        return isInitialized;
     }
 
     public void Disconnect()

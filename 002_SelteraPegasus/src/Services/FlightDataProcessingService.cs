@@ -40,14 +40,14 @@ public class FlightDataProcessingService : IFlightDataProcessingService
 
         #region Check event queue
 
-        (ScheduledEventType Type, List<FlightEvent> Events)? e;
+        (ScheduledEventType Type, List<FlightEvent> Events)? scheduledEvent;
         // The due scheduled events are drained before the new sample is stored, so their
         // acceleration lookups see only data up to the previous frame.
-        while ((e = flightState.GetEvent()) != null)
+        while ((scheduledEvent = flightState.GetEvent()) != null)
         {
-            logger.LogDebug($"Processing event {e.Value.Type} ({flightState.FlightProcessingTime}/{flightState.FlightTime})");
+            logger.LogDebug($"Processing event {scheduledEvent.Value.Type} ({flightState.FlightProcessingTime}/{flightState.FlightTime})");
 
-            HandleScheduledEvent(e.Value, flightState);
+            HandleScheduledEvent(scheduledEvent.Value, flightState);
         }
 
         #endregion
@@ -325,8 +325,8 @@ public class FlightDataProcessingService : IFlightDataProcessingService
     private double? GetTouchDownVerticalAcceleration(FlightState flightState, TimeSpan touchDownTime)
     {
         // collect all data from the last 1.5s, determine max vertical acceleration at ground
-        List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> flightData = flightState.FlightData.GetValuesInWindow(TimeSpan.FromSeconds(1.5));
-        if (flightData == null)
+        List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> recentData = flightState.FlightData.GetValuesInWindow(TimeSpan.FromSeconds(1.5));
+        if (recentData == null)
         {
             logger.LogWarning($"Touchdown G: Not enough data for 1.5s ({flightState.FlightProcessingTime}/{flightState.FlightTime})");
             return null;
@@ -335,27 +335,27 @@ public class FlightDataProcessingService : IFlightDataProcessingService
         // The first on-ground sample at or after touchdown is accepted. A sample up to 75 ms
         // before touchdown is also accepted, to absorb timing jitter between the frame that
         // detected touchdown and the stored sample.
-        int touchDownDataIndex = flightData.FindIndex(v => v.flightData.IsOnGround && (v.runningTime >= touchDownTime || (touchDownTime - v.runningTime).TotalMilliseconds < 75));
+        int touchDownDataIndex = recentData.FindIndex(v => v.flightData.IsOnGround && (v.runningTime >= touchDownTime || (touchDownTime - v.runningTime).TotalMilliseconds < 75));
         if (touchDownDataIndex == -1)
         {
             logger.LogWarning($"Touchdown G: Could not find touchdown point in data ({flightState.FlightProcessingTime}/{flightState.FlightTime}: )");
             return null;
         }
 
-        double vsAccMax = double.MinValue;
+        double maxVerticalAcceleration = double.MinValue;
 
-        for (int i = touchDownDataIndex; i < flightData.Count; i++)
+        for (int i = touchDownDataIndex; i < recentData.Count; i++)
         {
             // ignore the rest of flight
-            if (!flightData[i].flightData.IsOnGround)
+            if (!recentData[i].flightData.IsOnGround)
                 break;
 
-            vsAccMax = Math.Max(vsAccMax, flightData[i].flightData.VerticalAcceleration);
+            maxVerticalAcceleration = Math.Max(maxVerticalAcceleration, recentData[i].flightData.VerticalAcceleration);
         }
 
         // The start index is an on-ground sample, so the loop runs at least once and the result is
         // always a real sample value.
-        return vsAccMax;
+        return maxVerticalAcceleration;
     }
 
     /// <summary>
@@ -588,11 +588,9 @@ public class FlightDataProcessingService : IFlightDataProcessingService
                 && takeOffDataIndex < recentData.Count)
             {
                 (TimeSpan runningTime, DateTime timestamp, FlightData flightData) takeOffData = recentData[takeOffDataIndex.Value];
-                DateTime                                                          timestamp   = takeOffData.timestamp;
-                TimeSpan                                                          runningTime = takeOffData.runningTime;
 
-                LiftOffFlightEvent flightEvent = CreateLiftOffFlightEvent(timestamp,
-                                                                          runningTime,
+                LiftOffFlightEvent flightEvent = CreateLiftOffFlightEvent(takeOffData.timestamp,
+                                                                          takeOffData.runningTime,
                                                                           takeOffData.flightData.Pitch,
                                                                           flightState.TakeOffRotationMaxPitch ?? takeOffData.flightData.Pitch,
                                                                           takeOffData.flightData.Roll,
@@ -856,7 +854,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
 
                 // Requires the whole last minute to be airborne, so a sink just after lift-off or
                 // a touch-and-go does not count as final approach.
-                bool hasBeeenInFlightPhaseForAWhile = last1MinDataInFlight.All(v => !v.flightData.IsOnGround);
+                bool hasBeenInFlightPhaseForAWhile = last1MinDataInFlight.All(v => !v.flightData.IsOnGround);
 
                 
                 List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> last30sData =flightState.FlightData.GetValuesInWindow(TimeSpan.FromSeconds(30));
@@ -868,7 +866,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
                 bool isDescendingForAWhile = last30sData[0].flightData.Altitude > flightData.Altitude
                                              && last30sData.Select(v => v.flightData.VerticalSpeed).Average() < 0;
 
-                return hasBeeenInFlightPhaseForAWhile && isDescendingForAWhile;
+                return hasBeenInFlightPhaseForAWhile && isDescendingForAWhile;
             }
         }
 
@@ -916,27 +914,27 @@ public class FlightDataProcessingService : IFlightDataProcessingService
         if (flightState.FlightPhase != FlightPhase.Landing || !flightData.IsOnGround || !flightState.IsAirborneAfterTouchdown)
             return false;
 
-        List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> last200msData = flightState.FlightData.GetValuesInWindow(TimeSpan.FromMilliseconds(300));
-        if (last200msData == null)
+        List<(TimeSpan runningTime, DateTime timestamp, FlightData flightData)> last300msData = flightState.FlightData.GetValuesInWindow(TimeSpan.FromMilliseconds(300));
+        if (last300msData == null)
             return false;
 
         // remove all values up to and including the last airborne flight data
-        int firstAirborneDataIndex = last200msData.FindLastIndex(v => !v.flightData.IsOnGround);
-        if (firstAirborneDataIndex >= 0)
-            last200msData.RemoveRange(0, firstAirborneDataIndex + 1);
+        int lastAirborneDataIndex = last300msData.FindLastIndex(v => !v.flightData.IsOnGround);
+        if (lastAirborneDataIndex >= 0)
+            last300msData.RemoveRange(0, lastAirborneDataIndex + 1);
 
-        if (last200msData.Count == 0)
+        if (last300msData.Count == 0)
             return false;
 
         // check if there are at least 200ms on the ground
         TimeSpan timeWindowStart;
-        int      firstGroundDataIndex = last200msData.FindIndex(v => v.flightData.IsOnGround);
+        int      firstGroundDataIndex = last300msData.FindIndex(v => v.flightData.IsOnGround);
         if (firstGroundDataIndex >= 0)
-            timeWindowStart = last200msData[firstGroundDataIndex].runningTime;
+            timeWindowStart = last300msData[firstGroundDataIndex].runningTime;
         else
-            timeWindowStart = last200msData[0].runningTime;
+            timeWindowStart = last300msData[0].runningTime;
 
-        return ((last200msData[^1].runningTime - timeWindowStart).TotalMilliseconds >= 200);
+        return ((last300msData[^1].runningTime - timeWindowStart).TotalMilliseconds >= 200);
     }
 
     private void ChangeStateLanding(FlightState flightState, FlightData flightData)
@@ -1147,8 +1145,8 @@ public class FlightDataProcessingService : IFlightDataProcessingService
             if (flightState.LandingTrueBearing == null)
             {
                 // get distance from touch down position
-                if (GreatCircleCalculation.GetDistance(flightState.TouchDownPosition.Value.Item1, flightState.TouchDownPosition.Value.Item2, flightData.Latitude, flightData.Longitude) * 1852 >= 200)
-                    flightState.LandingTrueBearing = GreatCircleCalculation.CalculateInitialBearing(flightState.TouchDownPosition.Value.Item1, flightState.TouchDownPosition.Value.Item2, flightData.Latitude, flightData.Longitude);
+                if (GreatCircleCalculation.GetDistance(flightState.TouchDownPosition.Value.Latitude, flightState.TouchDownPosition.Value.Longitude, flightData.Latitude, flightData.Longitude) * 1852 >= 200)
+                    flightState.LandingTrueBearing = GreatCircleCalculation.CalculateInitialBearing(flightState.TouchDownPosition.Value.Latitude, flightState.TouchDownPosition.Value.Longitude, flightData.Latitude, flightData.Longitude);
             }
         }
 
@@ -1169,7 +1167,7 @@ public class FlightDataProcessingService : IFlightDataProcessingService
 
         double touchDownDistance = 0;
         if (flightState.TouchDownPosition != null)
-            touchDownDistance = GreatCircleCalculation.GetDistance(flightState.TouchDownPosition.Value.Item1, flightState.TouchDownPosition.Value.Item2, flightData.Latitude, flightData.Longitude);
+            touchDownDistance = GreatCircleCalculation.GetDistance(flightState.TouchDownPosition.Value.Latitude, flightState.TouchDownPosition.Value.Longitude, flightData.Latitude, flightData.Longitude);
 
         #endregion
 

@@ -20,5 +20,5 @@ public interface ISimulatorConnectionService
     SimulatorConnectionType? ConnectionType { get; }
     string? ConnectorVersion { get; }
     bool IsOutdatedConnector { get; }
-    string? MiniumConnectorVersion { get; }
+    string? MinimumConnectorVersion { get; }
 }

@@ -37,7 +37,7 @@ public class SimulatorConnectionService : ISimulatorConnectionService
     public SimulatorConnectionType? ConnectionType { get; private set; }
     public string? ConnectorVersion { get; private set; }
     public bool IsOutdatedConnector { get; private set; }
-    public string? MiniumConnectorVersion { get; private set; }
+    public string? MinimumConnectorVersion { get; private set; }
 
     public SimulatorConnectionService(ILogger<SimulatorConnectionService> logger, ISettingsService settingsService, IFsuipcService fsuipcService, ISimConnectService simConnectService, IXPlaneService xPlaneService)
     {
@@ -65,8 +65,8 @@ public class SimulatorConnectionService : ISimulatorConnectionService
             ConnectorVersion = connected.ConnectorVersion;
             // An outdated FSUIPC blocks the flight start; XPUIPC is deprecated, so it always
             // counts as outdated.
-            MiniumConnectorVersion = connectionType == SimulatorConnectionType.Fsuipc ? fsuipcService.GetMinimumVersionIfOutdated() : null;
-            IsOutdatedConnector = connectionType == SimulatorConnectionType.Xpuipc || MiniumConnectorVersion != null;
+            MinimumConnectorVersion = connectionType == SimulatorConnectionType.Fsuipc ? fsuipcService.GetMinimumVersionIfOutdated() : null;
+            IsOutdatedConnector = connectionType == SimulatorConnectionType.Xpuipc || MinimumConnectorVersion != null;
             simulatorInterface = connected;
         }
 
@@ -99,7 +99,7 @@ public class SimulatorConnectionService : ISimulatorConnectionService
                 ConnectionType = null;
                 ConnectorVersion = null;
                 IsOutdatedConnector = false;
-                MiniumConnectorVersion = null;
+                MinimumConnectorVersion = null;
             }
         }
 

@@ -212,8 +212,7 @@ namespace Seltera.Pegasus.Services
             // Disposing the source is fine here, because GetOggStream returns a separate stream
             // that already holds the full decoded audio.
             using var oggStream = new MemoryStream(oggData);
-            var result = await GetOggStream(oggStream);
-            return result;
+            return await GetOggStream(oggStream);
         }
 
         private async Task<Stream> GetOggStreamFromFile(string path)
@@ -221,8 +220,7 @@ namespace Seltera.Pegasus.Services
             var oggStream = File.OpenRead(path);
             try
             {
-                var result = await GetOggStream(oggStream);
-                return result;
+                return await GetOggStream(oggStream);
             }
             finally
             {
@@ -235,12 +233,12 @@ namespace Seltera.Pegasus.Services
             MemoryStream pcmStream = new();
             // False keeps the source stream open after the reader is disposed. Both callers close
             // the source themselves.
-            VorbisWaveReader vorbisStream = new(oggStream, false);
+            VorbisWaveReader vorbisReader = new(oggStream, false);
             try
             {
                 // Decodes to 16-bit PCM and writes a full WAV file, header included, into memory.
-                var waveStream = vorbisStream.ToSampleProvider().ToWaveProvider16();
-                WaveFileWriter.WriteWavFileToStream(pcmStream, waveStream);
+                var waveProvider = vorbisReader.ToSampleProvider().ToWaveProvider16();
+                WaveFileWriter.WriteWavFileToStream(pcmStream, waveProvider);
                 // Rewinds so the provider reads from the start of the WAV header, not from the end
                 // of what was written.
                 pcmStream.Position = 0;
@@ -248,7 +246,7 @@ namespace Seltera.Pegasus.Services
             }
             finally
             {
-                await vorbisStream.DisposeAsync();
+                await vorbisReader.DisposeAsync();
             }
         }
 

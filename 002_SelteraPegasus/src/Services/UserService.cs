@@ -135,11 +135,11 @@ namespace Seltera.Pegasus.Services
 
             // With nothing stored this does nothing, and IsLoggedIn stays false. Errors from Login
             // reach the caller.
-            var result = GetCredentials();
-            if (result != null)
+            var credentials = GetCredentials();
+            if (credentials != null)
             {
-                logger.LogInformation("Auto login for {User}", result.Value.email);
-                await Login(result.Value.email, result.Value.password);
+                logger.LogInformation("Auto login for {User}", credentials.Value.email);
+                await Login(credentials.Value.email, credentials.Value.password);
             }
         }
 

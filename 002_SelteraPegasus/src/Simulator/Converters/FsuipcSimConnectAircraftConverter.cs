@@ -111,24 +111,24 @@ public class FsuipcSimConnectAircraftConverter : IFsuipcSimConnectAircraftConver
 
         // Prefix matching is tried before suffix matching, so a title that starts and ends with
         // catalogue names splits at the front.
-        string? name2 = sortedNames.FirstOrDefault(n => name.StartsWith(n, StringComparison.InvariantCultureIgnoreCase));
-        if (name2 != null)
+        string? matchedPrefix = sortedNames.FirstOrDefault(n => name.StartsWith(n, StringComparison.InvariantCultureIgnoreCase));
+        if (matchedPrefix != null)
         {
-            string newName = name2.Trim(' ', '-', '|', '_', '/');
+            string newName = matchedPrefix.Trim(' ', '-', '|', '_', '/');
             // The livery is whatever follows the matched prefix, with separators trimmed on both
             // ends; it is empty when the title is exactly the name.
-            string newLivery = name[name2.Length..].Trim(' ', '-', '|', '_', '/');
+            string newLivery = name[matchedPrefix.Length..].Trim(' ', '-', '|', '_', '/');
 
             return (newName, newLivery);
         }
 
-        string? name3 = sortedNames.FirstOrDefault(n => name.EndsWith(n, StringComparison.InvariantCultureIgnoreCase));
-        if (name3 != null)
+        string? matchedSuffix = sortedNames.FirstOrDefault(n => name.EndsWith(n, StringComparison.InvariantCultureIgnoreCase));
+        if (matchedSuffix != null)
         {
-            string newName = name3.Trim(' ', '-', '|', '_', '/');
+            string newName = matchedSuffix.Trim(' ', '-', '|', '_', '/');
             // Suffix case: the livery is the text before the name, e.g. "Delta 737-800" with name
             // "737-800" gives livery "Delta".
-            string newLivery = name[..^name3.Length].Trim(' ', '-', '|', '_', '/');
+            string newLivery = name[..^matchedSuffix.Length].Trim(' ', '-', '|', '_', '/');
 
             return (newName, newLivery);
         }

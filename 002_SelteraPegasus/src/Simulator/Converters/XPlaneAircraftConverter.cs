@@ -45,22 +45,22 @@ public partial class XPlaneAircraftConverter : IXPlaneAircraftConverter
             ?? this.GetAddonFromNameAndDescriptionAndType(name, description, type)
             ?? this.GetAddonFromLiveryPathAndType(liveryPath, type);
 
-        string? dummyType = null;
+        string? fallbackType = null;
         // With no add-on, a four-character reported type is used upper-cased as the designator;
         // other lengths give an empty designator.
         if (addon == null && type?.Length == 4)
         {
-            dummyType = type.ToUpperInvariant();
+            fallbackType = type.ToUpperInvariant();
         }
 
-        (string name, string? Livery)? aircraftNameAndLivery = this.GetAircraftNameAndLivery(name ?? addon?.AircraftNames.First(), liveryPath);
+        (string Name, string? Livery)? aircraftNameAndLivery = this.GetAircraftNameAndLivery(name ?? addon?.AircraftNames.First(), liveryPath);
 
         return new()
         {
             Addon = addon,
             AddonName = addon?.Name ?? string.Empty,
-            Name = aircraftNameAndLivery?.name ?? addon?.AircraftNames.FirstOrDefault() ?? string.Empty,
-            TypeDesignator = addon?.AircraftType ?? dummyType ?? string.Empty,
+            Name = aircraftNameAndLivery?.Name ?? addon?.AircraftNames.FirstOrDefault() ?? string.Empty,
+            TypeDesignator = addon?.AircraftType ?? fallbackType ?? string.Empty,
             Livery = aircraftNameAndLivery?.Livery ?? string.Empty,
         };
     }

@@ -30,7 +30,6 @@ internal class XPlaneBeacon
         }
 
         Host = ipAddress;
-        var beacon = GetNullTerminatedString(data, 0);
         BeaconMajorVersion = data[5];
         BeaconMinorVersion = data[6];
         ApplicationHostId = BitConverter.ToInt32(data, 7);
@@ -40,10 +39,10 @@ internal class XPlaneBeacon
         ComputerName = GetNullTerminatedString(data, 21);
         // The trailing port begins after the name and its null byte. For example, the name "SIM"
         // gives 21 + 3 + 1 = 25, so PortNew is read only when at least 27 bytes are present.
-        var packageLength = 21 + ComputerName.Length + 1;
-        if (data.Length >= packageLength + 2)
+        var portNewOffset = 21 + ComputerName.Length + 1;
+        if (data.Length >= portNewOffset + 2)
         {
-            PortNew = BitConverter.ToUInt16(data, packageLength);
+            PortNew = BitConverter.ToUInt16(data, portNewOffset);
         }
     }
 

@@ -16,7 +16,7 @@ internal class XPlaneConnection : IDisposable
     private readonly ILogger logger;
     private bool disposedValue;
     private readonly CancellationTokenSource receiveCancellationTokenSource;
-    private readonly UdpClient udpSender;
+    private readonly UdpClient udpClient;
     /// <summary>
     /// Sender indices start at 1 and grow with each registration. A string DataRef takes one index
     /// per character.
@@ -35,7 +35,7 @@ internal class XPlaneConnection : IDisposable
     {
         this.logger = logger;
         receiveCancellationTokenSource = new CancellationTokenSource();
-        udpSender = new UdpClient();
+        udpClient = new UdpClient();
         dataRefIndex = 1;
         subscribedDataRefs = new ConcurrentDictionary<int, IXPlaneDataRef>();
     }
@@ -48,7 +48,7 @@ internal class XPlaneConnection : IDisposable
     public async Task ConnectAsync(string ip, int port)
     {
         ThrowIfDisposed();
-        udpSender.Connect(IPAddress.Parse(ip), port);
+        udpClient.Connect(IPAddress.Parse(ip), port);
 
         try
         {
@@ -56,7 +56,7 @@ internal class XPlaneConnection : IDisposable
             using var cancellationTokenSource = new CancellationTokenSource();
             // A 50 ms timeout ending in cancellation is the normal outcome of the probe.
             cancellationTokenSource.CancelAfter(50);
-            await udpSender.ReceiveAsync(cancellationTokenSource.Token);
+            await udpClient.ReceiveAsync(cancellationTokenSource.Token);
         }
         catch (OperationCanceledException)
         {
@@ -76,8 +76,8 @@ internal class XPlaneConnection : IDisposable
             {
                 try
                 {
-                    var receivedResults = await udpSender.ReceiveAsync(cancellationToken);
-                    ParseMessage(receivedResults);
+                    var received = await udpClient.ReceiveAsync(cancellationToken);
+                    ParseMessage(received);
                 }
                 catch (OperationCanceledException)
                 {
@@ -108,7 +108,7 @@ internal class XPlaneConnection : IDisposable
         message.Add("CMND");
         message.Add(command);
         var buffer = message.GetBytes();
-        udpSender.Send(buffer, buffer.Length);
+        udpClient.Send(buffer, buffer.Length);
     }
     public async Task SendCommandAsync(string command)
     {
@@ -116,7 +116,7 @@ internal class XPlaneConnection : IDisposable
         message.Add("CMND");
         message.Add(command);
         var buffer = message.GetBytes();
-        await udpSender.SendAsync(buffer, buffer.Length);
+        await udpClient.SendAsync(buffer, buffer.Length);
     }
 
     private void ParseMessage(UdpReceiveResult data)
@@ -134,25 +134,25 @@ internal class XPlaneConnection : IDisposable
         }
 
         // Offset 5 skips the "RREF" header and the byte that follows it.
-        var n = 5;
+        var offset = 5;
 
         // The rest of package is chunks of 8 bytes (4 byte index, and 4 byte value)
-        while (n <= data.Buffer.Length - 8)
+        while (offset <= data.Buffer.Length - 8)
         {
             var index = BitConverter.ToInt32([
-                data.Buffer[n],
-                data.Buffer[n + 1],
-                data.Buffer[n + 2],
-                data.Buffer[n + 3]
+                data.Buffer[offset],
+                data.Buffer[offset + 1],
+                data.Buffer[offset + 2],
+                data.Buffer[offset + 3]
             ]);
-            n += 4;
+            offset += 4;
             var value = BitConverter.ToSingle([
-                data.Buffer[n],
-                data.Buffer[n + 1],
-                data.Buffer[n + 2],
-                data.Buffer[n + 3]
+                data.Buffer[offset],
+                data.Buffer[offset + 1],
+                data.Buffer[offset + 2],
+                data.Buffer[offset + 3]
             ]);
-            n += 4;
+            offset += 4;
             // Indices with no subscription are dropped silently.
             if (subscribedDataRefs.TryGetValue(index, out var dataRef))
             {
@@ -190,7 +190,7 @@ internal class XPlaneConnection : IDisposable
         var dataRef = new XPlaneDataRef(dataRefName, dataRefIndex++);
         subscribedDataRefs.Add(dataRef.SenderIndex, dataRef);
         var buffer = CreateDataRefMessage(dataRef, frequency);
-        udpSender.Send(buffer, buffer.Length);
+        udpClient.Send(buffer, buffer.Length);
         return dataRef;
     }
 
@@ -199,7 +199,7 @@ internal class XPlaneConnection : IDisposable
         var dataRef = new XPlaneDataRef(dataRefName, dataRefIndex++);
         subscribedDataRefs.Add(dataRef.SenderIndex, dataRef);
         var buffer = CreateDataRefMessage(dataRef, frequency);
-        await udpSender.SendAsync(buffer, buffer.Length);
+        await udpClient.SendAsync(buffer, buffer.Length);
         return dataRef;
     }
 
@@ -225,7 +225,7 @@ internal class XPlaneConnection : IDisposable
             // Add throws if an index is already taken; DeRegisterAll empties the map with the counter.
             subscribedDataRefs.Add(senderIndex, dataRefString);
             var buffer = CreateDataRefMessage(dataRefString, i, frequency);
-            udpSender.Send(buffer, buffer.Length);
+            udpClient.Send(buffer, buffer.Length);
             // Pauses only once, after the 102nd element. Strings longer than that send their
             // remaining elements without any further delay.
             if (i == 101)
@@ -247,7 +247,7 @@ internal class XPlaneConnection : IDisposable
             var senderIndex = dataRefString.SenderIndexStart + i;
             subscribedDataRefs.Add(senderIndex, dataRefString);
             var buffer = CreateDataRefMessage(dataRefString, i, frequency);
-            await udpSender.SendAsync(buffer, buffer.Length);
+            await udpClient.SendAsync(buffer, buffer.Length);
             if (i == 101)
             {
                 // X-Plane can't handle sudden bursts of this many DataRefs
@@ -347,12 +347,12 @@ internal class XPlaneConnection : IDisposable
     {
         // An RREF request with frequency 0 cancels the subscription.
         var buffer = CreateDataRefMessage(dataRef, 0);
-        udpSender.Send(buffer, buffer.Length);
+        udpClient.Send(buffer, buffer.Length);
     }
     public async Task DeRegisterDataRefAsync(XPlaneDataRef dataRef)
     {
         var buffer = CreateDataRefMessage(dataRef, 0);
-        await udpSender.SendAsync(buffer, buffer.Length);
+        await udpClient.SendAsync(buffer, buffer.Length);
     }
 
     public void DeRegisterDataRef(XPlaneDataRefString dataRef)
@@ -366,7 +366,7 @@ internal class XPlaneConnection : IDisposable
             // Each element is cancelled under the same index and name it was registered with.
             message.Add($"{dataRef.Name}[{i - dataRef.SenderIndexStart}]", 400);
             var buffer = message.GetBytes();
-            udpSender.Send(buffer, buffer.Length);
+            udpClient.Send(buffer, buffer.Length);
         }
     }
     public async Task DeRegisterDataRefAsync(XPlaneDataRefString dataRef)
@@ -379,7 +379,7 @@ internal class XPlaneConnection : IDisposable
             message.Add(i);
             message.Add($"{dataRef.Name}[{i - dataRef.SenderIndexStart}]", 400);
             var buffer = message.GetBytes();
-            await udpSender.SendAsync(buffer, buffer.Length);
+            await udpClient.SendAsync(buffer, buffer.Length);
         }
     }
 
@@ -391,7 +391,7 @@ internal class XPlaneConnection : IDisposable
             {
                 receiveCancellationTokenSource.Cancel();
                 receiveCancellationTokenSource.Dispose();
-                udpSender.Dispose();
+                udpClient.Dispose();
             }
             disposedValue = true;
         }

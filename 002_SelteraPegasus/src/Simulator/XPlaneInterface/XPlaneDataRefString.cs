@@ -53,19 +53,19 @@ namespace Seltera.Pegasus.Simulator.XPlaneInterface
             {
                 // The text ends at the first zero byte; a buffer with no zero uses all length
                 // bytes.
-                var results = Encoding.ASCII.GetString(newValue.TakeWhile(b => !b.Equals((byte) 0)).ToArray());
-                if (results.Length >= 7)
+                var text = Encoding.ASCII.GetString(newValue.TakeWhile(b => !b.Equals((byte) 0)).ToArray());
+                if (text.Length >= 7)
                 {
                     // If the last 7 characters are all the same, every trailing copy of that
                     // character is trimmed, e.g. "ABCxxxxxxx" becomes "ABC".
-                    var final = results.Substring(results.Length - 7, 7).Distinct().ToList();
-                    if (final.Count == 1)
+                    var lastSevenDistinct = text.Substring(text.Length - 7, 7).Distinct().ToList();
+                    if (lastSevenDistinct.Count == 1)
                     {
-                        results = results.TrimEnd(final[0]);
+                        text = text.TrimEnd(lastSevenDistinct[0]);
                     }
                 }
 
-                Value = results;
+                Value = text;
                 isValid = true;
             }
         }

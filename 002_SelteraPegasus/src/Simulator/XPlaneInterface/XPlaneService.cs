@@ -242,25 +242,25 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
             throw new SimulatorNotConnectedException("Connection not open");
         }
 
-        engineCountDataRef = await connection.RegisterDataRefAsync("sim/aircraft/engine/acf_num_engines", 1);
-        flapDetentsDataRef = await connection.RegisterDataRefAsync("sim/aircraft/controls/acf_flap_detents", 1);
+        engineCountDataRef = await connection.RegisterDataRefAsync("sim/aircraft/engine/acf_num_engines", FrequencyLow);
+        flapDetentsDataRef = await connection.RegisterDataRefAsync("sim/aircraft/controls/acf_flap_detents", FrequencyLow);
         aircraftDescriptionDataRef =
-            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_descrip", 40, 1);
+            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_descrip", 40, FrequencyLow);
         aircraftIcaoDataRef =
-            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_ICAO", 40, 1);
+            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_ICAO", 40, FrequencyLow);
         // Short pauses between string registrations keep requests spaced out.
         await Task.Delay(100);
         aircraftLiveryPathDataRef =
-            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_livery_path", 140, 1);
+            await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_livery_path", 140, FrequencyLow);
         await Task.Delay(100);
         // Name and relative path are only requested on X-Plane 12; on other versions these fields
         // stay null and the wait below skips them.
         if (FlightSimulator == FlightSimulator.XPlane12)
         {
             aircraftNameDataRef =
-                await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_ui_name", 40, 1);
+                await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_ui_name", 40, FrequencyLow);
             aircraftRelativePathDataRef =
-                await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_relative_path", 100, 1);
+                await connection.RegisterDataRefStringAsync("sim/aircraft/view/acf_relative_path", 100, FrequencyLow);
             await Task.Delay(100);
         }
 
@@ -299,15 +299,15 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
             throw new SimulatorNotConnectedException("Connection not open");
         }
 
-        xPlaneVersionDataRef = await connection.RegisterDataRefAsync("sim/version/xplane_internal_version", 1);
+        xPlaneVersionDataRef = await connection.RegisterDataRefAsync("sim/version/xplane_internal_version", FrequencyLow);
         xPlaneBuildDateDataRef =
-            await connection.RegisterDataRefStringAsync("sim/version/sim_build_string", FrequencyHigh, 1);
+            await connection.RegisterDataRefStringAsync("sim/version/sim_build_string", 20, FrequencyLow);
         outsideLightLevelRedDataRef =
-            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_r", 1);
+            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_r", FrequencyLow);
         outsideLightLevelGreenDataRef =
-            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_g", 1);
+            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_g", FrequencyLow);
         outsideLightLevelBlueDataRef =
-            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_b", 1);
+            await connection.RegisterDataRefAsync("sim/graphics/misc/outside_light_level_b", FrequencyLow);
 
         var tryCount = 100;
         while (tryCount > 0 &&
@@ -397,7 +397,7 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
         // Updated after the change check so the next call compares against this path.
         currentAircraftPath = aircraftPath;
         // 9 is used when the detent count is unknown.
-        var flaps = GetFlapPositions() ?? 9;
+        var flapPositionCount = GetFlapPositions() ?? 9;
         double headingTrue = headingTrueDataRef?.Value ?? 0;
         // The ?? applies to the whole subtraction, so a missing heading or variation yields 0
         // rather than the true heading.
@@ -425,7 +425,7 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
             EngineRunning = GetEnginesRunning(),
             FuelWeight = totalFuelDataRef?.Value ?? 0,
             TotalWeight = totalWeightDataRef?.Value ?? 0,
-            Flaps = GetFlapPosition(flaps),
+            Flaps = GetFlapPosition(flapPositionCount),
             IsGearDown = (int?)gearHandleDataRef?.Value != 0,
             IsOnGround = (int?)onGroundDataRef?.Value == 1,
             IsSlewMode = false,
@@ -520,11 +520,11 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
     /// Stock flaps scale the 0..1 handle ratio by positions - 1 and round; 0.5 with 4 positions
     /// gives 2 (1.5 rounded to even). The CL650 value is used as is.
     /// </summary>
-    private int GetFlapPosition(int numDetents)
+    private int GetFlapPosition(int positionCount)
     {
         return currentAircraftAddon == Aircraft.XAviationChallenger650
             ? (int)(cl650FlapsValueDataRef?.Value ?? 0)
-            : (int)Math.Round((flapHandleDataRef?.Value ?? 0) * (numDetents - 1));
+            : (int)Math.Round((flapHandleDataRef?.Value ?? 0) * (positionCount - 1));
     }
 
     /// <summary>
@@ -599,8 +599,7 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
 
     private string GetConnector()
     {
-        var connectorVersion = GetConnectorVersion();
-        return "UDP " + connectorVersion;
+        return "UDP " + GetConnectorVersion();
     }
 
     /// <summary>
@@ -620,14 +619,14 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
             return $"{version[..2]}.{version[2..4]} b{int.Parse(version[4..])}";
         }
 
-        var versionFromIsb = xPlaneBuildDateDataRef?.Value;
+        var buildString = xPlaneBuildDateDataRef?.Value;
 
-        if (!string.IsNullOrEmpty(versionFromIsb))
+        if (!string.IsNullOrEmpty(buildString))
         {
-            return versionFromIsb;
+            return buildString;
         }
 
-        logger.LogWarning($"Could not parse X-Plane version number: {version} ({versionFromIsb})");
+        logger.LogWarning($"Could not parse X-Plane version number: {version} ({buildString})");
         return version;
     }
 
@@ -637,7 +636,7 @@ public class XPlaneService : IXPlaneService, ISimulatorInterface
     /// </summary>
     private void ReportAircraftData()
     {
-        var data = new List<(string Name, string Data)>();
+        var data = new List<(string Name, string Value)>();
 
         data.Add(("simulator", sentryService.GetSimulatorName(FlightSimulator)));
         data.Add(("connection", GetConnector()));
