@@ -14,7 +14,7 @@ namespace Seltera.Pegasus.ViewModels.FlapWizard;
 /// Step 2 - the aircraft's switch inventory as tappable plain-language
 /// labels. Tapping a label chip ("NAV") opens the position composer with
 /// optional qualifier chips ("R", "NOSE", "INBD") and a free-text entry
-/// for anything missing. 追加 adds the composed label to the capture
+/// for anything missing. Add switch adds the composed label to the capture
 /// session's inventory; ✕ deletes a mis-parsed row. One parsed switch
 /// stays one row.
 /// </summary>
@@ -118,7 +118,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
     [NotifyCanExecuteChangedFor(nameof(AddSwitchCommand))]
     private string? composerLabel;
 
-    /// <summary>Positions the next 追加 records; 0 = knob switch.</summary>
+    /// <summary>Positions the next Add switch records; 0 = knob switch.</summary>
     [ObservableProperty]
     private int composerPositions = 2;
 
@@ -227,7 +227,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Free text committed with the keyboard's 確定 (Enter) key: the
+    /// Free text committed with the keyboard's Enter key: the
     /// composer takes it as the label, exactly as a tapped chip would.
     /// The "*" marker tells the inventory it was typed.
     /// </summary>
@@ -268,7 +268,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Free-text qualifier committed with the keyboard's 確定 (Enter):
+    /// Free-text qualifier committed with the keyboard's Enter key:
     /// added as a selected term, exactly as a tapped chip would be
     /// (e.g. "SPEED BRAKES" under NAV). A "*" marks it as typed.
     /// </summary>
@@ -321,7 +321,7 @@ public partial class WizardInventoryViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// 追加 - one parsed switch into the inventory. A rejected switch
+    /// Add switch - one parsed switch into the inventory. A rejected switch
     /// surfaces the session's rejection message as the hint.
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanAddSwitch))]
