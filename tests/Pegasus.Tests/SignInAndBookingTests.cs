@@ -6,6 +6,7 @@ using Avalonia.Headless;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
+using Seltera.Pegasus.Models.Enums;
 using Seltera.Pegasus.Services;
 using Seltera.Pegasus.ViewModels;
 
@@ -41,6 +42,12 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
                     fake.Target = ActivatorUtilities.CreateInstance<UserService>(provider);
                     fake.Answers["GetCredentials"] = stored;
                     return users;
+                });
+                services.AddSingleton<IBookingService>(provider =>
+                {
+                    var bookings = Fake.Of<IBookingService>(out var fake);
+                    fake.Target = ActivatorUtilities.CreateInstance<BookingService>(provider);
+                    return bookings;
                 });
                 await using var provider = services.BuildServiceProvider();
                 try { await job(provider); }
@@ -153,6 +160,21 @@ public class SignInAndBookingTests(ApiStandIn api) : IClassFixture<ApiStandIn>
         await booking.CancelCommand.ExecuteAsync(null);
         Assert.IsType<BookingSelectViewModel>(main.MainView);
         Assert.Single(((BookingSelectViewModel)main.MainView!).BookingList);
+    });
+
+    [Fact]
+    public Task BookingPageOfAPilotWithoutAlertsIsReadyToStartWhenTheBookingAnswersAtOnce() => Run(async provider =>
+    {
+        var main = await SignIn(provider, "captain@example.test", "pegasus456");
+        var selection = (BookingSelectViewModel)main.MainView!;
+        var bookings = provider.GetRequiredService<IBookingService>();
+        // A local server answers in a few ms: the booking is already there when the booking page awaits it.
+        ((Fake)(object)bookings).Answers["GetBooking"] = Task.FromResult(await bookings.GetBooking(selection.BookingList[1].Pilot.Airline.Id));
+
+        selection.SelectBooking(selection.BookingList[1]);
+        var booking = Assert.IsType<FlightBookingViewModel>(((FlightViewModel)main.MainView!).FlightPageView);
+        Assert.Equal("NSA301", booking.Callsign);
+        Assert.Equal(ApplicationState.ReadyToStart, provider.GetRequiredService<IApplicationService>().ApplicationState);
     });
 
     [Fact]

@@ -144,11 +144,12 @@ public class ApplicationService : IApplicationService
         this.Pilot = pilot;
         this.IsPilotAccepted = false;
 
+        this.Flight = null;
+
         this.sentryService.ConfigureScope(this.SignedInUser, pilot);
 
         this.PilotChanged?.Invoke(this, new PilotEventArgs(this.Pilot));
 
-        this.Flight = null;
         this.ChangeApplicationState();
     }
 
